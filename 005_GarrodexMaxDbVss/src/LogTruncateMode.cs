@@ -1,0 +1,9 @@
+namespace Garrodex.MaxDb.Vss
+{
+    public enum LogTruncateMode
+    {
+        Disabled,
+        FullBackup,
+        Always
+    }
+}

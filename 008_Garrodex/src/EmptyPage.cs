@@ -1,0 +1,6 @@
+/// <summary>
+/// Form page with no state of its own beyond FormModelBase.
+/// </summary>
+internal sealed class EmptyPage : FormModelBase
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Writes one value under a key.
+/// </summary>
+internal interface IKeyValueWriter
+{
+    void Write(string key, string value);
+}

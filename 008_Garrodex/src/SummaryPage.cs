@@ -1,0 +1,6 @@
+/// <summary>
+/// Settings type that adds no members to CommandSettings2.
+/// </summary>
+internal sealed class SummaryPage : CommandSettings2
+{
+}

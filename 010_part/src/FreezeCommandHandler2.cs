@@ -1,0 +1,17 @@
+using Garrodex.MaxDb.Vss;
+using Garrodex.MaxDb.Vss.Session;
+
+/// <summary>
+/// Marks the backup session's log ready for the snapshot; no other work is done on freeze.
+/// </summary>
+sealed class FreezeCommandHandler2(IVssBackupSessionManager managerBackupSessionManager) : IAsyncCommandHandler<FreezeCommand>
+{
+    public ValueTask HandleAsync(FreezeCommand data)
+    {
+        var session = managerBackupSessionManager.GetRequiredSession(data.SessionId);
+
+        session.Log.SetReadyForSnapshot();
+
+        return ValueTask.CompletedTask;
+    }
+}

@@ -1,0 +1,12 @@
+namespace LORSAVIA.MaxDb.Vss
+{
+    /// <summary>
+    /// Command whose data comes from BackupMetadataCommand.
+    /// </summary>
+    public class PrepareBackupCommand : BackupMetadataCommand
+    {
+        public PrepareBackupCommand()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by values that hold resources to release.
+/// </summary>
+internal interface IReleasable
+{
+    void Release();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies snapshots of a value.
+/// </summary>
+internal interface ISnapshotProvider
+{
+    ISnapshot GetSnapshot();
+}

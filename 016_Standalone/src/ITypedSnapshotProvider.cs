@@ -1,0 +1,7 @@
+internal interface ITypedSnapshotProvider<T> : ISnapshotProvider
+{
+    /// <summary>
+    /// Returns typed snapshots in place of the untyped ones.
+    /// </summary>
+    new IValueSnapshot<T> GetSnapshot();
+}
