@@ -18,6 +18,26 @@ namespace LORSAVIA.MaxDb.Vss
         /// <summary>
         /// Copy backup should be canceled afrer creating snapshot.
         /// </summary>
-        CancelAfterSnapshot
+        CancelAfterSnapshot,
+
+        /// <summary>
+        /// Data volumes are not copied.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// Data volumes are copied to the backup medium.
+        /// </summary>
+        BackupMedium,
+
+        /// <summary>
+        /// Only the snapshot of the file devices is kept; the external backup is cancelled after the snapshot.
+        /// </summary>
+        Sync,
+
+        /// <summary>
+        /// Data volumes are snapshot and the database manages the backup, except for differential backups.
+        /// </summary>
+        SnapshotAndDatabaseManaged
     }
 }

@@ -69,7 +69,13 @@ namespace LORSAVIA.MaxDb.Vss
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 @"Ellatec.MaxDbVSSWriter\Instance_" + databaseName);
             if (!Directory.Exists(dataPath)) {
-                Directory.CreateDirectory(dataPath, CreateDirectorySecurity());
+                if (OperatingSystem.IsWindows()) {
+                    CreateDirectorySecurity().CreateDirectory(dataPath);
+                }
+                else {
+                    // access rules are Windows security; elsewhere the folder keeps the file system's permissions
+                    Directory.CreateDirectory(dataPath);
+                }
             }
             return dataPath;
         }

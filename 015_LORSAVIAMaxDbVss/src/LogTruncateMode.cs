@@ -16,8 +16,23 @@ namespace LORSAVIA.MaxDb.Vss
         FullBackup,
 
         /// <summary>
+        /// 	<para>The same as <see cref="FullBackup"/>.</para>
+        /// </summary>
+        FullBackupOnly = FullBackup,
+
+        /// <summary>
         /// 	<para>Log is truncated on backup complete event after both, full and incremental backup.</para>
         /// </summary>
-        Always
+        Always,
+
+        /// <summary>
+        /// 	<para>Local log files are not cleared on backup complete event.</para>
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// 	<para>Log is truncated after a snapshot backup.</para>
+        /// </summary>
+        Snapshot
     }
 }

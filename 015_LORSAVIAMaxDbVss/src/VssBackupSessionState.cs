@@ -11,6 +11,11 @@ namespace LORSAVIA.MaxDb.Vss
         New,
 
         /// <summary>
+        /// The same as <see cref="New"/>: the session is not prepared yet.
+        /// </summary>
+        Undefined = New,
+
+        /// <summary>
         /// Specifies BackupComplete phase or equivalent operation or can be used when no backup operation is performed.
         /// </summary>
         BackupStarted,
@@ -23,6 +28,16 @@ namespace LORSAVIA.MaxDb.Vss
         /// <summary>
         /// Specifies backup is done and no thawing has to be made.
         /// </summary>
-        BackupComplete
+        BackupComplete,
+
+        /// <summary>
+        /// The same as <see cref="BackupComplete"/>.
+        /// </summary>
+        BackupCompleted = BackupComplete,
+
+        /// <summary>
+        /// The snapshot is prepared: log backups before the snapshot are done and the external data backup is started.
+        /// </summary>
+        SnapshotPrepared
     }
 }

@@ -1,0 +1,6 @@
+namespace LORSAVIA.MaxDb.Vss
+{
+    public class AbortSessionCommand : SessionCommand
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace LORSAVIA.MaxDb.Vss
+{
+    /// <summary>
+    /// A backup session command that carries the writer components of the backup.
+    /// </summary>
+    public class BackupMetadataCommand : SessionMetadataCommand
+    {
+    }
+}
