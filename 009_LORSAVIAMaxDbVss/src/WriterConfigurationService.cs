@@ -27,7 +27,7 @@ namespace LORSAVIA.MaxDb.Vss
         /// writerdefaults.config beside the assembly holding VssWriterSection acts as machine-level
         /// config, and writer.config in the data path is layered over it.
         /// </summary>
-        public Configuration GetConfiguration()
+        public System.Configuration.Configuration GetConfiguration()
         {
             var dataPath = _fileSystemService.GetDataPath(DatabaseName);
             if (!Directory.Exists(dataPath))

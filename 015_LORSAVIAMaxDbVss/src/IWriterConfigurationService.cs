@@ -14,7 +14,7 @@ namespace LORSAVIA.MaxDb.Vss
         /// Gets .NET configuration.
         /// </summary>
         /// <returns>Configuration document.</returns>
-        Configuration GetConfiguration();
+        System.Configuration.Configuration GetConfiguration();
 
         /// <summary>
         /// Gets name of database this instance writer is backing up.
