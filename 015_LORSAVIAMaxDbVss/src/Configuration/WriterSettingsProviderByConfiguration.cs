@@ -1,4 +1,5 @@
 using System.Configuration;
+using LORSAVIA.MaxDb.Dbm.Configuration;
 
 namespace LORSAVIA.MaxDb.Vss.Configuration
 {
@@ -18,6 +19,14 @@ namespace LORSAVIA.MaxDb.Vss.Configuration
         public IWriterSettings GetSettings()
         {
             return _configuration == null ? null : VssWriterSection.Get.Section(_configuration);
+        }
+
+        /// <summary>
+        /// The database manager connection settings: the client library lookup and Java home.
+        /// </summary>
+        public DbmConnectorSection GetMaxDbSettings()
+        {
+            return DbmConnectorSection.Get.Section(_configuration);
         }
 
         /// <summary>
