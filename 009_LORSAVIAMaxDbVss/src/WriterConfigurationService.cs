@@ -50,6 +50,19 @@ namespace LORSAVIA.MaxDb.Vss
         public IWriterSettings Settings { get; }
 
         /// <summary>
+        /// Read on each call from the credentials the configuration tool saved in the data path;
+        /// null while none are saved.
+        /// </summary>
+        public Credentials WriterCredentials
+        {
+            get
+            {
+                var dataPath = _fileSystemService.GetDataPath(DatabaseName);
+                return File.Exists(Path.Combine(dataPath, "LiveViewSettings.Sec.xml")) ? new CredentialsSerializer(dataPath).Deserialize() : null;
+            }
+        }
+
+        /// <summary>
         /// Lazily enumerated: the registry keys stay open until enumeration ends or is disposed. A
         /// missing root key yields nothing, and subkeys that cannot be opened are skipped.
         /// </summary>

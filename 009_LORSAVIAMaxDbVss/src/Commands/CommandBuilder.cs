@@ -3,6 +3,13 @@ using System.Collections.Generic;
 
 namespace LORSAVIA.MaxDb.Vss.Commands
 {
+    interface ICommandBuilder
+    {
+        ConsoleCommand CreateNew(string name);
+
+        IEnumerable<string> GetNames();
+    }
+
     /// <summary>
     /// Each factory creates a fresh command per call. Lookup is case-sensitive, and an unknown name
     /// gives null.

@@ -12,8 +12,8 @@ namespace LORSAVIA.MaxDb.Vss.Commands
         }
 
         /// <summary>
-        /// Prompts only when the name is null or empty, repeating until it is not blank. The name
-        /// is then uppercased, e.g. "abc" becomes "ABC".
+        /// Prompts only when the name is null or empty, repeating until it is not blank; the end of
+        /// the input fails the command. The name is then uppercased, e.g. "abc" becomes "ABC".
         /// </summary>
         public override void Handle(TCommand command)
         {
@@ -22,7 +22,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands
                 do
                 {
                     Console.Write("Enter database name: ");
-                    command.DatabaseName = Console.ReadLine();
+                    command.DatabaseName = Console.ReadLine() ?? throw new ApplicationException("Missing database name (-d).");
                 } while (string.IsNullOrWhiteSpace(command.DatabaseName));
             }
             command.DatabaseName = command.DatabaseName?.ToUpperInvariant();
