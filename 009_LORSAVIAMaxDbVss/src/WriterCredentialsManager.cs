@@ -46,7 +46,7 @@ namespace LORSAVIA.MaxDb.Vss
                 _fileSystemService.FileDelete(file);
             }
 
-            file = Path.Combine(dataPath, "secconfig.xml");
+            file = Path.Combine(dataPath, "LiveViewSettings.Sec.xml");
             if (_fileSystemService.FileExists(file))
             {
                 _fileSystemService.FileDelete(file);

@@ -13,7 +13,7 @@ namespace MaxDbServer
 
     public class Session
     {
-        public static readonly string[] AllRights = { "DBInfoRead", "SystemCmd", "ExecLoad", "UserMgm", "DBStart", "DBStop", "Backup", "Recovery", "InstallMgm", "LoadSysTab", "ParamCheckWrite", "ParamFull", "ParamRead", "AccessSQL", "AccessUtility" };
+        public static readonly string[] AllRights = { "DBInfoRead", "SystemCmd", "ExecLoad", "UserMgm", "DBStart", "DBStop", "Backup", "Recovery", "InstallMgm", "LoadSysTab", "ParamCheckWrite", "ParamFull", "ParamRead", "AccessSQL", "AccessUtility", "EvtDispMgm" };
 
         private readonly Store _store;
         private readonly string _databaseName;
@@ -102,7 +102,7 @@ namespace MaxDbServer
                 case "db_state":
                     return "State\n" + db.State;
                 case "db_execute":
-                    Need("AccessSQL");
+                    Need("DBInfoRead");
                     if (request.Trim() != "db_execute select version from sys.m_database")
                         throw new DbmError(-24988, "ERR_SQL", "statement not supported");
                     return "version\n" + db.KernelVersion;
