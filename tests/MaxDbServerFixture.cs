@@ -25,6 +25,7 @@ namespace Backend.Tests
             listener.Start();
             Environment.SetEnvironmentVariable("MAXDB_DBM_PORT", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
             listener.Stop();
+            Environment.SetEnvironmentVariable("WINDOWS_HOST_DIR", Directory.CreateTempSubdirectory().FullName);
             Start();
             JavaDbmBridge.Setup(new JavaBridgeSetup());
         }
@@ -37,6 +38,21 @@ namespace Backend.Tests
         }
 
         public AuthenticatedDbmSessionManager Logon(string user = "DBADMIN", string password = "secret") => new AuthenticatedDbmSessionManager("localhost", Database, user, Secure(password));
+
+        /// <summary>Runs a program of bin/ from there, as a user types it; its output and exit code.</summary>
+        public static (string Output, int ExitCode) Run(string program, params string[] args)
+        {
+            var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, program)) { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+            foreach (var arg in args) start.ArgumentList.Add(arg);
+            using (var process = Process.Start(start))
+            {
+                process.StandardInput.Close();
+                var error = process.StandardError.ReadToEndAsync();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return (output + error.Result, process.ExitCode);
+            }
+        }
 
         public void Restart()
         {

@@ -69,7 +69,11 @@ namespace System.ServiceProcess
             var file = end < 0 ? imagePath.Trim('"') : imagePath.Substring(quoted ? 1 : 0, end - (quoted ? 1 : 0));
             var arguments = end < 0 ? "" : imagePath.Substring(end + 1).Trim();
             File.Delete(StatePath(ServiceName, ".status"));
-            var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(file)) });
+            // a service has no console: it keeps none of the starting program's standard streams
+            var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(file)), RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+            process.StandardInput.Close();
+            process.StandardOutput.Close();
+            process.StandardError.Close();
             File.WriteAllText(StatePath(ServiceName, ".pid"), process.Id.ToString());
         }
 

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.ServiceProcess;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>The configuration tool and the writer service, started as a user starts them.</summary>
+    [Collection("MaxDB")]
+    public class ConfigurationToolTests
+    {
+        private const string Tool = "WelviFen.VSSWriter.Config";
+
+        private readonly MaxDbServerFixture _server;
+
+        public ConfigurationToolTests(MaxDbServerFixture server)
+        {
+            _server = server;
+        }
+
+        private int FinishedExternalBackups()
+        {
+            using (var provider = _server.Logon())
+                return provider.GetSession().SendCommand("backup_history_list full -d 1").Split("|VSS|0|").Length - 1;
+        }
+
+        [Fact]
+        public void WrongInputEndsWithExitCodeMinusOne()
+        {
+            var (output, exitCode) = MaxDbServerFixture.Run(Tool);
+            Assert.Equal(255, exitCode);
+            Assert.Contains("read connect disconnect getkey instlicense enableconfigset autorecovery setdbinst", output);
+            Assert.Equal(255, MaxDbServerFixture.Run(Tool, "nosuchcommand").ExitCode);
+            Assert.Contains("Missing database name", MaxDbServerFixture.Run(Tool, "read").Output);
+            Assert.Equal(255, MaxDbServerFixture.Run(Tool, "enableconfigset", "-d", "X", "-s", "Other").ExitCode);
+        }
+
+        [Fact]
+        public void EnableConfigSetThenReadPrintsTheSettings()
+        {
+            var database = "CFG" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "enableconfigset", "-d", database, "-s", "Veeam").ExitCode);
+            var output = MaxDbServerFixture.Run(Tool, "read", "-d", database).Output;
+            Assert.Contains("Media Name:\t\tVeeam", output);
+            Assert.Contains("Truncate on Complete:\tSnapshot", output);
+        }
+
+        [Fact]
+        public void InstLicenseRefusesAnUnsignedFile()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "<License><Edition>Enterprise</Edition></License>");
+            var (output, exitCode) = MaxDbServerFixture.Run(Tool, "instlicense", "-d", MaxDbServerFixture.Database, "-f", file);
+            Assert.Equal(255, exitCode);
+            Assert.DoesNotContain("succeeded", output);
+        }
+
+        [Fact]
+        public void ConnectStartsTheWriterThatBacksUpAndDisconnectRemovesIt()
+        {
+            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "connect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret").ExitCode);
+            using (var service = new ServiceController("WelviFen.VssWriter$" + MaxDbServerFixture.Database))
+                Assert.Equal(ServiceControllerStatus.Running, service.Status);
+
+            var before = FinishedExternalBackups();
+            var (output, exitCode) = MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer " + MaxDbServerFixture.Database, "full", "--components", "--component", "SDB_CopyBackupSettings");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("name=\"DB_MAXDB1\"", output);
+            Assert.Contains("filespec=\"DISKD0002\"", output);
+            Assert.Contains("BackupComplete: succeeded", output);
+            Assert.Equal(before + 1, FinishedExternalBackups());
+
+            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "disconnect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret").ExitCode);
+            Assert.Throws<InvalidOperationException>(() => new ServiceController("WelviFen.VssWriter$" + MaxDbServerFixture.Database).Status);
+        }
+    }
+}
