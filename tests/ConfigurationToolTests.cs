@@ -58,7 +58,8 @@ namespace Backend.Tests
         [Fact]
         public void ConnectStartsTheWriterThatBacksUpAndDisconnectRemovesIt()
         {
-            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "connect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret").ExitCode);
+            var connect = MaxDbServerFixture.Run(Tool, "connect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret");
+            Assert.True(connect.ExitCode == 0, connect.Output);
             using (var service = new ServiceController("WelviFen.VssWriter$" + MaxDbServerFixture.Database))
                 Assert.Equal(ServiceControllerStatus.Running, service.Status);
 

@@ -40,7 +40,9 @@ namespace Backend.Tests
         public AuthenticatedDbmSessionManager Logon(string user = "DBADMIN", string password = "secret") => new AuthenticatedDbmSessionManager("localhost", Database, user, Secure(password));
 
         /// <summary>Runs a program of bin/ from there, as a user types it; its output and exit code.</summary>
-        public static (string Output, int ExitCode) Run(string program, params string[] args)
+        public static (string Output, int ExitCode) Run(string program, params string[] args) => Run(program, (System.Collections.Generic.IEnumerable<string>)args);
+
+        public static (string Output, int ExitCode) Run(string program, System.Collections.Generic.IEnumerable<string> args)
         {
             var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, program)) { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
             foreach (var arg in args) start.ArgumentList.Add(arg);

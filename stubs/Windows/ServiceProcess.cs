@@ -162,7 +162,7 @@ namespace System.ServiceProcess
                 listener.Bind(new UnixDomainSocketEndPoint(socketPath));
                 listener.Listen(5);
                 service.OnStart(Environment.GetCommandLineArgs().Skip(1).ToArray());
-                File.WriteAllText(statusPath, nameof(ServiceControllerStatus.Running));
+                SetStatus(statusPath, ServiceControllerStatus.Running);
                 var stopped = false;
                 while (!stopped)
                 {
@@ -176,7 +176,7 @@ namespace System.ServiceProcess
                         {
                             if (request == "stop")
                             {
-                                File.WriteAllText(statusPath, nameof(ServiceControllerStatus.StopPending));
+                                SetStatus(statusPath, ServiceControllerStatus.StopPending);
                                 service.OnStop();
                                 stopped = true;
                             }
@@ -189,9 +189,16 @@ namespace System.ServiceProcess
                         stream.Write(Encoding.UTF8.GetBytes(reply + "\n"));
                     }
                 }
-                File.WriteAllText(statusPath, nameof(ServiceControllerStatus.Stopped));
+                SetStatus(statusPath, ServiceControllerStatus.Stopped);
             }
             File.Delete(socketPath);
+        }
+
+        /// <summary>Replaces the status file whole, so that a controller never reads it half written.</summary>
+        private static void SetStatus(string statusPath, ServiceControllerStatus status)
+        {
+            File.WriteAllText(statusPath + ".new", status.ToString());
+            File.Move(statusPath + ".new", statusPath, true);
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the Windows Installer host and its custom action library
 // (WixToolset.Dtf.WindowsInstaller): Session with its log and properties, CustomActionAttribute and
-// ActionResult. As a program it does the host's part of running one custom action:
-//   dotnet WixToolset.Dtf.WindowsInstaller.dll <custom action assembly> <action name> [NAME=value]...
-// It prints the session log and the result; the exit code is 0 for Success.
+// ActionResult. As a program it does the host's part of running custom actions, in one process and
+// in the given order, until one does not succeed:
+//   dotnet WixToolset.Dtf.WindowsInstaller.dll <custom action assembly> <action name>... [NAME=value]...
+// It prints the session log and each result; the exit code is 0 when all succeed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,20 +50,25 @@ namespace WixToolset.Dtf.WindowsInstaller
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: WixToolset.Dtf.WindowsInstaller <assembly> <custom action> [NAME=value]...");
+                Console.Error.WriteLine("usage: WixToolset.Dtf.WindowsInstaller <assembly> <custom action>... [NAME=value]...");
                 return 2;
             }
-            var action = Assembly.LoadFrom(args[0]).GetTypes().SelectMany(type => type.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                .SingleOrDefault(method => method.Name == args[1] && method.IsDefined(typeof(CustomActionAttribute)));
-            if (action == null)
+            var methods = Assembly.LoadFrom(args[0]).GetTypes().SelectMany(type => type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                .Where(method => method.IsDefined(typeof(CustomActionAttribute))).ToList();
+            var session = new Session(args.Skip(1).Where(arg => arg.Contains('=')).Select(arg => arg.Split('=', 2)).ToDictionary(pair => pair[0], pair => pair[1]));
+            foreach (var name in args.Skip(1).Where(arg => !arg.Contains('=')))
             {
-                Console.Error.WriteLine($"custom action {args[1]} not found");
-                return 2;
+                var action = methods.SingleOrDefault(method => method.Name == name);
+                if (action == null)
+                {
+                    Console.Error.WriteLine($"custom action {name} not found");
+                    return 2;
+                }
+                var result = (ActionResult)action.Invoke(null, new object[] { session });
+                Console.WriteLine($"{name}: {result}");
+                if (result != ActionResult.Success) return 1;
             }
-            var session = new Session(args.Skip(2).Select(arg => arg.Split('=', 2)).ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1] : string.Empty));
-            var result = (ActionResult)action.Invoke(null, new object[] { session });
-            Console.WriteLine($"{args[1]}: {result}");
-            return result == ActionResult.Success ? 0 : 1;
+            return 0;
         }
     }
 }

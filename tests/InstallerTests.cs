@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using System.IO;
+using System.ServiceProcess;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>The installer's custom actions (004), run by the Windows Installer stand-in.</summary>
+    [Collection("MaxDB")]
+    public class InstallerTests
+    {
+        private static (string Output, int ExitCode) RunActions(params string[] actions) =>
+            MaxDbServerFixture.Run("WixToolset.Dtf.WindowsInstaller", new[] { "WelviFen.Installer.dll" }.Concat(actions));
+
+        private static void Writer(string command, string instance) => MaxDbServerFixture.Run("WelviFen.VSSWriter.exe", command, "-instance:" + instance);
+
+        [Fact]
+        public void StartWritersStartsTheWritersThatStopRunningWritersStopped()
+        {
+            var names = new[] { "INSTA", "INSTB" };
+            foreach (var name in names)
+            {
+                Writer("install", name);
+                using (var service = new ServiceController("WelviFen.VssWriter$" + name))
+                {
+                    service.Start();
+                    service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                }
+            }
+
+            var (log, exitCode) = RunActions("StopRunningWriters", "StartWriters");
+            Assert.True(exitCode == 0, log);
+            foreach (var name in names)
+            {
+                Assert.Contains($"service 'WelviFen.VssWriter${name}' stopped", log);
+                using (var service = new ServiceController("WelviFen.VssWriter$" + name))
+                {
+                    Assert.Equal(ServiceControllerStatus.Running, service.Status);
+                    service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                }
+                Writer("uninstall", name);
+            }
+        }
+
+        [Fact]
+        public void MoveServicesAndMoveAppFolderMoveToTheNewInstallation()
+        {
+            Writer("install", "INSTC");
+            var folderName = "Instance_" + Guid.NewGuid().ToString("N");
+            var oldWriterFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"belraNia\WelviFen\VSSWriter\", folderName);
+            Directory.CreateDirectory(oldWriterFolder);
+
+            var (log, exitCode) = RunActions("MoveServices", "MoveAppFolder", "INSTALLFOLDER=/opt/newwriter");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("moving writer folder " + folderName, log);
+            Assert.True(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"garrodex\WelviFen\VSSWriter\", folderName)));
+            Assert.False(Directory.Exists(oldWriterFolder));
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WelviFen.VssWriter$INSTC"))
+                Assert.Equal("\"/opt/newwriter/VSSWriter/WelviFen.VssWriter.exe\" -instance:INSTC", key.GetValue("ImagePath"));
+            Writer("uninstall", "INSTC");
+        }
+    }
+}
