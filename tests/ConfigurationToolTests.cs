@@ -46,6 +46,31 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void GetKeyPrintsTheKeyOfThisMachine()
+        {
+            var (output, exitCode) = MaxDbServerFixture.Run(Tool, "getkey", "-d", MaxDbServerFixture.Database);
+            Assert.Equal(0, exitCode);
+            Assert.Matches("Instance Key: [0-9a-f]{40}", output);
+            Assert.Equal(output, MaxDbServerFixture.Run(Tool, "getkey", "-d", MaxDbServerFixture.Database).Output);
+        }
+
+        [Fact]
+        public void SetDbInstListsAndSetsTheInstallationsOfTheRegistry()
+        {
+            // the installation's folder is its key name, read with Windows separators: here a file name in the tool's folder
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SAP\SAP DBTech\Installations\INSTSETDB"))
+                key.SetValue("Name", "CL_SETDB");
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, @"INSTSETDB\runtime\jar\sapdbc.jar"), "");
+            var database = "SETDB" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            Assert.Contains("-  CL_SETDB", MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database).Output);
+            var (output, exitCode) = MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database, "-i", "CL_SETDB");
+            Assert.True(exitCode == 0, output);
+            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "read", "-d", database).ExitCode);
+            Assert.Equal(255, MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database, "-i", "CL_OTHER").ExitCode);
+        }
+
+        [Fact]
         public void InstLicenseRefusesAnUnsignedFile()
         {
             var file = Path.GetTempFileName();
