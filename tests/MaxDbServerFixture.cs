@@ -65,7 +65,7 @@ namespace Backend.Tests
         private void Start()
         {
             var folder = AppContext.BaseDirectory;
-            _server = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(folder, "MaxDbServer.dll"), _dataFolder, Path.Combine(folder, "example-seed.json") }, RedirectStandardOutput = true });
+            _server = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(folder, "MaxDbServer.dll"), _dataFolder, Path.Combine(folder, "example-seed.json"), Path.Combine(folder, "offline-seed.json") }, RedirectStandardOutput = true });
             while (!(_server.StandardOutput.ReadLine() ?? throw new InvalidOperationException("MaxDB stand-in did not start")).StartsWith("listening")) { }
         }
 
