@@ -30,6 +30,9 @@ namespace Backend.Tests
                 }
             }
 
+            // a writer without saved credentials reports nothing at identify
+            Assert.Contains("<WriterMetadata />", MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer INSTA", "full").Output);
+
             var (log, exitCode) = RunActions("StopRunningWriters", "StartWriters");
             Assert.True(exitCode == 0, log);
             foreach (var name in names)
