@@ -99,7 +99,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void ConnectStartsTheWriterThatBacksUpAndDisconnectRemovesIt()
+        public void ConnectStartsTheWriterThatBacksUpAndRestoresAndDisconnectRemovesIt()
         {
             var connect = MaxDbServerFixture.Run(Tool, "connect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret");
             Assert.True(connect.ExitCode == 0, connect.Output);
@@ -107,12 +107,16 @@ namespace Backend.Tests
                 Assert.Equal(ServiceControllerStatus.Running, service.Status);
 
             var before = FinishedExternalBackups();
-            var (output, exitCode) = MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer " + MaxDbServerFixture.Database, "full", "--components", "--component", "SDB_CopyBackupSettings");
+            var saved = Path.GetTempFileName();
+            var (output, exitCode) = MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer " + MaxDbServerFixture.Database, "full", "--components", "--component", "SDB_CopyBackupSettings", "--save", saved);
             Assert.Equal(0, exitCode);
             Assert.Contains("name=\"DB_MAXDB1\"", output);
             Assert.Contains("filespec=\"DISKD0002\"", output);
             Assert.Contains("BackupComplete: succeeded", output);
             Assert.Equal(before + 1, FinishedExternalBackups());
+            Assert.Contains("PostRestore: succeeded", MaxDbServerFixture.Run("VssRequestor", "restore", "MaxDB VSS Instance Writer " + MaxDbServerFixture.Database, saved).Output);
+            using (var provider = _server.Logon())
+                Assert.Contains("|RESTORE|", provider.GetSession().SendCommand("backup_history_list full -d 1"));
 
             Assert.Equal(0, MaxDbServerFixture.Run(Tool, "disconnect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret").ExitCode);
             Assert.Throws<InvalidOperationException>(() => new ServiceController("WelviFen.VssWriter$" + MaxDbServerFixture.Database).Status);

@@ -176,6 +176,10 @@ internal sealed class PrepareBackupHandler : ICommandHandler<PrepareBackupComman
 
                             backupSession.SnapshotBackup = true;
                         });
+
+                // The restore reads the data volumes and the backup options back from this component.
+                backupSession.DataVolumesMetadata = new DataVolumesBackupMetaData { DatabaseName = backupSession.DatabaseName, Volumes = backupSession.DataVolumes.ToArray(), Options = { MediaName = backupSession.BackupMedia, SnapshotBackup = backupSession.SnapshotBackup } }.ToJson();
+                componentWithCopyBackupSettings.BackupMetadata = backupSession.DataVolumesMetadata;
             }
         }
 
