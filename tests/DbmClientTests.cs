@@ -27,6 +27,8 @@ namespace Backend.Tests
         {
             using (var provider = _server.Logon(password: "wrong"))
                 Assert.Equal("ERR_USRFAIL", Assert.Throws<DbmCommandException>(() => provider.GetSession()).ErrorId);
+            using (var provider = _server.Logon(password: "wrong"))
+                Assert.Equal("ERR_USRFAIL", Assert.ThrowsAsync<DbmCommandException>(() => provider.GetSessionAsync()).Result.ErrorId);
             using (var client = new JavaDbmClient().OpenSession("localhost", MaxDbServerFixture.Database))
                 Assert.Equal("ERR_NOTLOGGEDON", Assert.Throws<DbmCommandException>(() => client.SendCommand("info data")).ErrorId);
         }
@@ -35,6 +37,32 @@ namespace Backend.Tests
         public void UnknownDatabaseEndsInCommunicationException()
         {
             Assert.Throws<CommunicationException>(() => new JavaDbmClient().OpenSession("localhost", "NODB"));
+            Assert.ThrowsAsync<CommunicationException>(() => new JavaDbmClient().OpenSessionAsync("localhost", "NODB")).Wait();
+        }
+
+        /// <summary>A command that runs until the server is asked to cancel it.</summary>
+        private sealed class LongCommandSession : LORSAVIA.MaxDb.Dbm.Internal.IInternalDbmSession
+        {
+            public readonly System.Threading.ManualResetEventSlim Cancelled = new System.Threading.ManualResetEventSlim();
+
+            public void Release() { }
+
+            public void Cancel() => Cancelled.Set();
+
+            public string SendCommand(string cmd)
+            {
+                Cancelled.Wait();
+                throw new DbmCommandException("command cancelled");
+            }
+        }
+
+        [Fact]
+        public void CancellingACommandCancelsItOnTheServer()
+        {
+            var inner = new LongCommandSession();
+            using (var cancellation = new System.Threading.CancellationTokenSource(250))
+                Assert.ThrowsAnyAsync<System.OperationCanceledException>(() => new LORSAVIA.MaxDb.Dbm.Internal.DbmSession(inner).SendCommandAsync("backup_start VSS", cancellation.Token)).Wait();
+            Assert.True(inner.Cancelled.Wait(System.TimeSpan.FromSeconds(5)));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace lorsavia.maxdb.dbm
 	/// <seealso cref="!:IMaxDbApiService" />
 	/// <seealso cref="!:IDbmSession" />
 	[j4n::JavaClassAttribute()]
-	public class MaxDbDbmFactory : global::java.lang.Object
+	public class MaxDbDbmFactory : global::java.lang.Object, global::lorsavia.maxdb.dbm.IMaxDbApiService
 	{
 		// Constants
 		

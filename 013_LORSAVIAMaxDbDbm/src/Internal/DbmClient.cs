@@ -48,11 +48,12 @@ namespace LORSAVIA.MaxDb.Dbm.Internal
             while (!sessionTask.IsCompleted)
 		    {
 		        cancellationToken.ThrowIfCancellationRequested();
-				await Task.Delay(100, cancellationToken); //Do not wait for ever....
+				// Not cancelled itself, so a session opened meanwhile is returned by the next check.
+				await Task.Delay(100); //Do not wait for ever....
 		    }
 
-		    // Safe to read Result here because the loop only ends once the task has completed.
-		    return sessionTask.Result;
+		    // The loop only ends once the task has completed; a failure rethrows as it is.
+		    return await sessionTask;
 		}
 
         public Task<IDbmSession> OpenSessionAsync(string hostname, string databaseName)

@@ -131,7 +131,8 @@ namespace LORSAVIA.MaxDb.Dbm.Internal
             while (!sendCommandTask.IsCompleted)
             {
                 // Cancel runs on its own task, then OperationCanceledException is thrown; the
-                // command task keeps running until the server side returns.
+                // command task keeps running until the server side returns. The delay itself is
+                // not cancelled, so a cancellation during it still reaches the server here.
                 if (cancellationToken.IsCancellationRequested)
                     Task.Run(() =>
                     {
@@ -139,11 +140,11 @@ namespace LORSAVIA.MaxDb.Dbm.Internal
                     }, CancellationToken.None);
 
                 cancellationToken.ThrowIfCancellationRequested();
-                await Task.Delay(100, cancellationToken);
+                await Task.Delay(100);
             }
 
-            // A failed command rethrows here wrapped in AggregateException.
-            return sendCommandTask.Result;
+            // A failed command rethrows here as it is.
+            return await sendCommandTask;
         }
 
         #region IDisposable Support
