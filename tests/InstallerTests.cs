@@ -31,7 +31,10 @@ namespace Backend.Tests
             }
 
             // a writer without saved credentials reports nothing at identify
-            Assert.Contains("<WriterMetadata />", MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer INSTA", "full").Output);
+            var backup = MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer INSTA", "full").Output;
+            Assert.Contains("<WriterMetadata />", backup);
+            // it prepares no backup session, so the abort that follows has none to remove
+            Assert.Contains("Abort: succeeded", backup);
 
             var (log, exitCode) = RunActions("StopRunningWriters", "StartWriters");
             Assert.True(exitCode == 0, log);

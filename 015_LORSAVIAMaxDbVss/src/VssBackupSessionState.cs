@@ -11,11 +11,6 @@ namespace LORSAVIA.MaxDb.Vss
         New,
 
         /// <summary>
-        /// The same as <see cref="New"/>: the session is not prepared yet.
-        /// </summary>
-        Undefined = New,
-
-        /// <summary>
         /// Specifies BackupComplete phase or equivalent operation or can be used when no backup operation is performed.
         /// </summary>
         BackupStarted,
@@ -29,11 +24,6 @@ namespace LORSAVIA.MaxDb.Vss
         /// Specifies backup is done and no thawing has to be made.
         /// </summary>
         BackupComplete,
-
-        /// <summary>
-        /// The same as <see cref="BackupComplete"/>.
-        /// </summary>
-        BackupCompleted = BackupComplete,
 
         /// <summary>
         /// The snapshot is prepared: log backups before the snapshot are done and the external data backup is started.

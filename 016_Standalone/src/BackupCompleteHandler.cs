@@ -11,7 +11,7 @@ using LORSAVIA.Vss;
 
 /// <summary>
 /// Ends a backup session: finishes or fails the external data backup, optionally deletes local log
-/// files and runs a final log backup, then marks the session BackupCompleted.
+/// files and runs a final log backup, then marks the session BackupComplete.
 /// </summary>
 internal sealed class BackupCompleteHandler : ICommandHandler<BackupCompleteCommand>
 {
@@ -138,7 +138,7 @@ internal sealed class BackupCompleteHandler : ICommandHandler<BackupCompleteComm
         if (this.sessionProvider.GetSession().SendCommand("autolog show").Contains("OFF"))
         {
           this.log.Debug("Autolog is off => turn on");
-          this.sessionProvider.GetSession().SendCommand("auto_log_on");
+          this.sessionProvider.GetSession().SendCommand("autolog_on");
         }
 
         this.sessionProvider.GetSession().SendCommand("db_begin");
@@ -211,7 +211,7 @@ internal sealed class BackupCompleteHandler : ICommandHandler<BackupCompleteComm
     }
 
     // Reached only if no unhandled error occurred above.
-    session.State = VssBackupSessionState.BackupCompleted;
+    session.State = VssBackupSessionState.BackupComplete;
   }
 
   /// <summary>

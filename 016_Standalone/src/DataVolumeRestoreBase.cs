@@ -84,8 +84,8 @@ internal abstract class DataVolumeRestoreBase
   }
 
   /// <summary>
-  /// Volumes are matched by number. Once the counts are equal, a backed-up number missing from the
-  /// current configuration is not treated as a mismatch.
+  /// Volumes are matched by number; a backed-up number missing from the current configuration is a
+  /// mismatch.
   /// </summary>
   protected bool VolumesMatch(DataVolumesBackupMetaData data, string parameterName)
   {
@@ -116,6 +116,10 @@ internal abstract class DataVolumeRestoreBase
           return false;
         }
       }
+      else
+      {
+        return false;
+      }
     }
 
     return true;
@@ -144,7 +148,7 @@ internal abstract class DataVolumeRestoreBase
     foreach (var volume in data.Volumes)
     {
       this.log.Debug(string.Format("Add volume number {0}, size {1}, type {2} at path {3}", volume.Number, volume.Size, volume.Type, volume.Path));
-      this.sessionProvider.GetSession().SendCommand(string.Format("param_volinit '{0}' {1} {2} {3}", volume.Number, volume.Path, volume.Type, volume.Size));
+      this.sessionProvider.GetSession().SendCommand(string.Format("param_volinit '{0}' \"{1}\" {2} {3}", volume.Number, volume.Path, volume.Type, volume.Size));
     }
   }
 }

@@ -74,9 +74,7 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
                 // Each log volume gets its own component, keyed by its media name, so log volumes
                 // can be selected one by one.
                 metadataDocument?.AddComponent(compVolume, "LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), string.Format("LOG_{0}", vol.Media),false, true, true, true, VssComponentFlags.BackupRecovery);
-                // The file spec is the file name plus ".LOG", not the bare name of the volume
-                // file.
-                metadataDocument?.AddDatabaseLogFiles("LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), vol.FilePath, vol.FileName + ".LOG", VssFileSpecificationBackupType.Log);
+                metadataDocument?.AddDatabaseLogFiles("LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), vol.FilePath, vol.FileName, VssFileSpecificationBackupType.Log);
             }
 
             _log.Debug(string.Format("Metadata: {0}\n", metadataDocument?.GetAsXml()));

@@ -53,7 +53,7 @@ internal sealed class PrepareBackupHandler : ICommandHandler<PrepareBackupComman
         }
 
         var backupSession = this._SessionManager.CreateSession(command.SessionId);
-        backupSession.State = VssBackupSessionState.Undefined;
+        backupSession.State = VssBackupSessionState.New;
         backupSession.DatabaseName = this._ConfigurationService.DatabaseName;
 
         backupSession.ComponentMode = command.Writer.AreComponentsSelected();
@@ -183,7 +183,7 @@ internal sealed class PrepareBackupHandler : ICommandHandler<PrepareBackupComman
             }
         }
 
-        // Prepared is set last, so a failure above leaves the session Undefined.
+        // Prepared is set last, so a failure above leaves the session New.
         backupSession.State = VssBackupSessionState.Prepared;
 
         this._Log.Debug(m => m("Prepared new backup session {0}: {1}", command.SessionId, backupSession.TraceToLog()));

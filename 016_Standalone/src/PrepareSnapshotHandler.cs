@@ -40,7 +40,7 @@ internal sealed class PrepareSnapshotHandler : ICommandHandler<PrepareSnapshotCo
         if (this.sessionProvider.GetSession().SendCommand("autolog show").Contains("OFF"))
         {
           this.log.Debug("Autolog is off => turn on");
-          this.sessionProvider.GetSession().SendCommand("auto_log_on");
+          this.sessionProvider.GetSession().SendCommand("autolog_on");
         }
 
         this.sessionProvider.GetSession().SendCommand("db_begin");

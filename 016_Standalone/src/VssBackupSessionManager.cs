@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using LORSAVIA.MaxDb.Vss;
 
 /// <summary>
-/// Sessions are stored in a plain dictionary with no locking. Creating a duplicate id throws, and
-/// getting or removing an unknown id throws KeyNotFoundException.
+/// Sessions are stored in a plain dictionary with no locking. Creating a duplicate id throws,
+/// getting an unknown id gives null, and removing one throws KeyNotFoundException.
 /// </summary>
 internal sealed class VssBackupSessionManager : IVssBackupSessionManager
 {
@@ -21,7 +21,7 @@ internal sealed class VssBackupSessionManager : IVssBackupSessionManager
 
   public VssBackupSession GetSession(Guid sessionId)
   {
-    return sessions[sessionId];
+    return this.sessions.TryGetValue(sessionId, out var session) ? session : null;
   }
 
   public void RemoveSession(Guid sessionId)

@@ -39,7 +39,8 @@ namespace MaxDbServer
 
         private string Run(Database db, string request)
         {
-            var words = request.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // a value in double quotes is one word, spaces and all
+            var words = System.Text.RegularExpressions.Regex.Matches(request, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
             var command = words.Length == 0 ? "" : words[0];
             string Arg(int i) => words.Length > i ? words[i] : throw new DbmError(-24977, "ERR_TOOFEWPARAM", "too few parameters");
             switch (command)
@@ -129,13 +130,14 @@ namespace MaxDbServer
                     return "";
                 case "param_volinit":
                     Need("ParamFull");
-                    db.DataVolumes.Add(new Volume { Number = int.Parse(Arg(1).Trim('\'')), Path = Arg(2), Type = Arg(3), Size = long.Parse(Arg(4)) });
+                    var volume = new Volume { Number = int.Parse(Arg(1).Trim('\'')), Path = Arg(2), Type = Arg(3), Size = long.Parse(Arg(4)) };
+                    db.DataVolumes.RemoveAll(v => v.Number == volume.Number);
+                    db.DataVolumes.Add(volume);
                     return "";
                 case "autolog":
                     return "AUTOSAVE IS " + (db.AutoLog ? "ON" : "OFF");
                 case "auto_log_status":
                     return "AUTOSAVE LOG " + (db.AutoLog ? "(ON)" : "(OFF)");
-                case "auto_log_on":
                 case "autolog_on":
                 case "autolog_off":
                     Need("Backup");
