@@ -51,8 +51,8 @@ namespace LORSAVIA.MaxDb.Vss
                     }
 
                     JavaDbmBridge.Setup(javaBridgeConfig);
+                    _bridgeInitialized = true;
                 }
-                _bridgeInitialized = true;
             }
 
             return new AuthenticatedDbmSessionManager("localhost", dbname, username, password);

@@ -19,8 +19,8 @@ namespace LORSAVIA.MaxDb.Vss
                 UseShellExecute = false,
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
             };
-            var serviceStartProc = Process.Start(serviceStartProcInfo);
-            serviceStartProc?.WaitForExit();
+            using (var serviceStartProc = Process.Start(serviceStartProcInfo))
+                serviceStartProc?.WaitForExit();
         }
 
         public void InstallService(string databaseName)

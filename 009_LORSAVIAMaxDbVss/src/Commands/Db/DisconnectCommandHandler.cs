@@ -5,8 +5,8 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
     using Dbm;
 
     /// <summary>
-    /// Stops and uninstalls the writer service unless run mode is set, then removes the vsswriter
-    /// database user.
+    /// Stops and uninstalls the writer service and removes its stored credentials unless run mode
+    /// is set, then removes the vsswriter database user.
     /// </summary>
     internal class DisconnectCommandHandler : ConsoleCommandHandler<DisconnectCommand>
     {
@@ -28,6 +28,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
                 // The service is stopped before it is uninstalled.
                 EnsureServiceStopped(command.DatabaseName);
                 EnsureServiceUninstalled(command.DatabaseName);
+                RemoveServiceCredentials(command.DatabaseName);
             }
             DisconnectFromDatabase(command.DatabaseName, command.Username, command.Password);
         }
@@ -40,10 +41,6 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
             Console.ForegroundColor = color;
         }
 
-        /// <summary>
-        /// Nothing in this class calls this method, so disconnecting leaves the stored credentials
-        /// in place.
-        /// </summary>
         void RemoveServiceCredentials(string databaseName)
         {
             Console.Write("removing credentials: ");
