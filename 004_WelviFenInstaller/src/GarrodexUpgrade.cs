@@ -70,9 +70,9 @@ namespace WelviFen.Installer {
 
             foreach (var directory in Directory.GetDirectories(startLocation)) {
                 // Recursing before the emptiness check lets a parent go once all of its children
-                // have just been removed.
+                // have just been removed; a child that the recursion removed itself is passed over.
                 DeleteEmptySubtree(directory);
-                if (Directory.GetFiles(directory).Length == 0 && Directory.GetDirectories(directory).Length == 0) {
+                if (Directory.Exists(directory) && Directory.GetFiles(directory).Length == 0 && Directory.GetDirectories(directory).Length == 0) {
                     Directory.Delete(directory, false);
                 }
             }
@@ -108,7 +108,7 @@ namespace WelviFen.Installer {
                                     end = imagePath.IndexOf(@"""", start + 1, StringComparison.Ordinal);
                                 }
                                 if (end == -1) continue;
-                                string actualImagePath = imagePath.Substring(start, end + 1).Trim('"');
+                                string actualImagePath = imagePath.Substring(start, end - start + 1).Trim('"');
                                 session.Log("service path: " + actualImagePath);
                                 // Arguments after the closing quote are kept, e.g.
                                 // "\"C:\old\w.exe\" -x" becomes "\"<new exe>\" -x".
