@@ -95,6 +95,10 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
 
         public void Dispose()
         {
+            if (!string.IsNullOrEmpty(CurrentDatabase))
+            {
+                _sessionWatcher.StopWatchingDatabase(CurrentDatabase);
+            }
             Cleanup();
         }
     }

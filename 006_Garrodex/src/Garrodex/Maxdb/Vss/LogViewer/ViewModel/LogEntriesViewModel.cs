@@ -155,6 +155,7 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
                 // the same one the session list holds, so both views update.
                 _session.Result = session.Result;
                 _session.EndTime = session.EndTime;                
+                _session.Duration = session.Duration;
             }
 
             foreach (var entry in _logEntriesReader.GetLogEntries(_session.Key))            
@@ -186,6 +187,10 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
 
         public void Dispose()
         {
+            if (_session != null)
+            {
+                _sessionWatcher.StopWatchingSession(_session.Key);
+            }
             Cleanup();
         }
     }

@@ -83,9 +83,12 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
                 }
             });
 
-            _messenger.Register<NotificationMessage<string>>("CurrentDatabaseChanged",
+            _messenger.Register<NotificationMessage<string>>(this,
                 m =>
                 {
+                    if (m.Notification != "CurrentDatabaseChanged")
+                        return;
+
                     // A database change replaces the whole list.
                     Sessions.Clear();
                     foreach (var record in _sessionReader.GetSessions(m.Content))                    
