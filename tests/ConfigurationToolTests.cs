@@ -63,7 +63,9 @@ namespace Backend.Tests
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, @"INSTSETDB\runtime\jar\sapdbc.jar"), "");
             var database = "SETDB" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-            Assert.Contains("-  CL_SETDB", MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database).Output);
+            var list = MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database);
+            Assert.Contains("-  CL_SETDB", list.Output);
+            Assert.Equal(255, list.ExitCode); // the input ends with no installation chosen
             var (output, exitCode) = MaxDbServerFixture.Run(Tool, "setdbinst", "-d", database, "-i", "CL_SETDB");
             Assert.True(exitCode == 0, output);
             Assert.Equal(0, MaxDbServerFixture.Run(Tool, "read", "-d", database).ExitCode);

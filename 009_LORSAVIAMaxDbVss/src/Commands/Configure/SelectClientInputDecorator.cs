@@ -79,7 +79,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
 
 
                     Console.Write("Select MaxDB installation for JDBC client: ");
-                    var input = Console.ReadLine();
+                    var input = Console.ReadLine() ?? throw new ApplicationException("Missing installation (-i).");
                     // Names are matched case-insensitively by upper-casing the input. The list is
                     // assumed to hold upper-case names.
                     if (installations.Contains(input?.ToUpperInvariant()))
@@ -97,8 +97,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
                     int index;
                     try
                     {
-                        // Non-numeric input becomes -2 so it fails the range check. Null input
-                        // converts to 0, so at the end of input the first installation is chosen.
+                        // Non-numeric input becomes -2 so it fails the range check.
                         index = Convert.ToInt32(input);
                     }
                     catch (Exception)

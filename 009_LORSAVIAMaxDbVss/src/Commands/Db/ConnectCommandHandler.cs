@@ -81,16 +81,18 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
             // produced a key again.
             _credentialsManager.RemoveCredentials(databaseName);
             Console.Write("waiting for service: ");
-            // Polls once a second. After one minute it gives up with TimeoutException, but the
-            // polling task is not cancelled and keeps running in the background.
+            // Polls once a second. After one minute it gives up with TimeoutException and the
+            // polling stops.
+            var stopPolling = new System.Threading.CancellationTokenSource();
             if (!Task.Run(() =>
             {
                 do
                 {
                     Task.Delay(1000).Wait();
-                } while (!_credentialsManager.IsKeyAvailable(databaseName));
+                } while (!stopPolling.IsCancellationRequested && !_credentialsManager.IsKeyAvailable(databaseName));
             }).Wait(TimeSpan.FromMinutes(1)))
             {
+                stopPolling.Cancel();
                 throw new TimeoutException("no response from service");
             }
             WriteOk();

@@ -29,7 +29,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
                 return result;
             }
 
-            var split = Username.Split(',');
+            var split = Username.Split(new[] { ',' }, 2);
             Username = split[0];
             Password = new SecureString();
             var password = split[1];
