@@ -12,9 +12,10 @@ internal sealed class CommandHandler<TSettings> : SecurePromptBase<TSettings>
 
     public override async ValueTask<int> HandleAsync(TSettings settings)
     {
-        // Non-interactive runs cannot prompt, so a missing user name or password fails at once.
+        // Non-interactive runs cannot prompt, so a missing user name or an empty or missing password
+        // fails at once.
         if (settings.NonInteractive &&
-            (string.IsNullOrWhiteSpace(settings.UserName) || settings.GetPassword() == null))
+            (string.IsNullOrWhiteSpace(settings.UserName) || settings.GetPassword() == null || settings.GetPassword().Length == 0))
             throw new InvalidOperationException(LookupStrings.jl(-574879528));
 
         while (string.IsNullOrWhiteSpace(settings.UserName))

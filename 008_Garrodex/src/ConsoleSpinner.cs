@@ -132,6 +132,17 @@ public static class ConsoleSpinner
         }
         finally
         {
+            // Stops the spinner loop first, even when the awaited action throws, so that it draws
+            // no frame after the line is cleared below.
+            await cts.CancelAsync();
+            try
+            {
+                await task.ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnCanceled);
+            }
+            catch (Exception)
+            {
+            }
+
             // Clear the line
             var stopFrame = spinner.Frames[current];
             // Overwrites the last drawn frame with the same number of spaces, then emits the same
@@ -143,8 +154,6 @@ public static class ConsoleSpinner
                 console.Cursor.Show();
             }
 
-            // Cancels again here so the spinner loop stops even when the awaited action throws.
-            await cts.CancelAsync();
         }
     }
 }

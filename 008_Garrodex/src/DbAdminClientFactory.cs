@@ -11,8 +11,17 @@ internal sealed class DbAdminClientFactory : IDbAdminClientFactory
     {
         // Connect must finish before logon, since logon runs over the open connection.
         var client = SocketDbAdminClientFactory.CreateDbConnection(LookupStrings.Get(-574870716), address);
-        await client.ConnectAsync(cancellationToken).ConfigureAwait(false);
-        await client.LogonAsync(userName, password, cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await client.ConnectAsync(cancellationToken).ConfigureAwait(false);
+            await client.LogonAsync(userName, password, cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            // The caller never receives a client that failed, so it is released here.
+            await client.DisposeAsync();
+            throw;
+        }
         return client;
     }
 
@@ -23,7 +32,15 @@ internal sealed class DbAdminClientFactory : IDbAdminClientFactory
     public async ValueTask<IDbAdminClient> CreateRootConnectionAsync(CancellationToken cancellationToken)
     {
         var client = SocketDbAdminClientFactory.CreateDbRootConnection(LookupStrings.Get(-574870716), string.Empty);
-        await client.ConnectAsync(cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await client.ConnectAsync(cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            await client.DisposeAsync();
+            throw;
+        }
         return client;
     }
 }

@@ -23,9 +23,12 @@ internal sealed class DbAdminSession : IDbConnectionService
         CancellationToken cancellationToken)
     {
         // Re-initializing disposes the previous client first, so calling this twice leaves only
-        // one connection open.
+        // one connection open; if the new connection fails, no client is left.
         if (_client != null)
+        {
             await _client.DisposeAsync();
+            _client = null;
+        }
 
         _client = await _clientFactory.CreateConnectionAsync(serverName, userName, password, cancellationToken);
     }

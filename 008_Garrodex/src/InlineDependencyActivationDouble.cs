@@ -48,7 +48,10 @@ internal sealed partial class DatabaseCache : CacheStorage
     {
         // Takes the same refreshLock as the writer, so a read and a write of dbwebgui.json do not
         // overlap.
-        await refreshLock.WaitAsync(TimeSpan.FromHours(1));
+        if (!await refreshLock.WaitAsync(TimeSpan.FromHours(1)))
+        {
+            return null;
+        }
         try
         {
             string text = Path.Combine(fileSystem.GetIndependentDataPath(), "dbwebgui.json");
@@ -96,7 +99,10 @@ internal sealed partial class DatabaseCache : CacheStorage
         }
         try
         {
-            await refreshLock.WaitAsync(TimeSpan.FromMinutes(1));
+            if (!await refreshLock.WaitAsync(TimeSpan.FromMinutes(1)))
+            {
+                throw new TimeoutException("the independent data file stayed locked");
+            }
             try
             {
                 // The stamp is taken at write time, so the ten-minute age in

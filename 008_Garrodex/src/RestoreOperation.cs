@@ -154,7 +154,7 @@ internal sealed class RestoreOperation : ComponentBase<PromptSettings>
 
         AnsiConsole.Write(LookupStrings.Get(-574876380));
         await TaskRunner.WithProgress(_stateStore
-            .TryAcquireLeaseAsync(instanceName, ConnectOptions.DefaultTimeout).AsTask());
+            .AcquireLeaseAsync(instanceName, ConnectOptions.DefaultTimeout).AsTask());
         Refresh();
     }
 }

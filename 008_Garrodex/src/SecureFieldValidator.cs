@@ -24,8 +24,8 @@ internal partial class SecureFieldValidator : CommandSettings2
             return base.Validate();
         }
 
-        // For "a,b,c", the plain part is "a" and the secure part is "b"; "c" is dropped.
-        var split = AdministratorUserPassword.Split(',');
+        // For "a,b,c", the plain part is "a" and the secure part is "b,c".
+        var split = AdministratorUserPassword.Split(new[] { ',' }, 2);
         AdministratorUserPassword = split[0];
 
         ProtectAdministratorPassword(new System.Security.SecureString());

@@ -72,9 +72,17 @@ namespace Sellalor.MaxDb.Vss
             }
 
             // Connecting must come before logon; the caller owns and must dispose the returned
-            // client.
-            await client.ConnectAsync().ConfigureAwait(false);
-            await client.LogonAsync(username, password).ConfigureAwait(false);
+            // client, and one that failed is released here.
+            try
+            {
+                await client.ConnectAsync().ConfigureAwait(false);
+                await client.LogonAsync(username, password).ConfigureAwait(false);
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
 
             return client;
         }
@@ -84,7 +92,15 @@ namespace Sellalor.MaxDb.Vss
             // A root connection has no database name and no logon, and is used for enumerating
             // instances.
             var client = SocketDbAdminClientFactory.CreateDbRootConnection("localhost", "");
-            await client.ConnectAsync().ConfigureAwait(false);
+            try
+            {
+                await client.ConnectAsync().ConfigureAwait(false);
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
             return client;
         }
     }

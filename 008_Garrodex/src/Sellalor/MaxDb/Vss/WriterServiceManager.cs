@@ -19,7 +19,10 @@ namespace Sellalor.MaxDb.Vss
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
             };
 
-            Process.Start(psi)?.WaitForExit();
+            using (var process = Process.Start(psi))
+            {
+                process?.WaitForExit();
+            }
         }
 
         public void InstallService(string databaseName)

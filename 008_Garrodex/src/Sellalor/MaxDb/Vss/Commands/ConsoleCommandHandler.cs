@@ -6,8 +6,8 @@ using CommandLineParser.Exceptions;
 namespace Sellalor.MaxDb.Vss.Commands
 {
     /// <summary>
-    /// Base for handlers: checks the command type, sets exit code 0 on success, and shows usage
-    /// after a missing argument.
+    /// Base for handlers: checks the command type, sets exit code 0 on success unless the handler set
+    /// one, and shows usage after a missing argument.
     /// </summary>
     internal abstract class ConsoleCommandHandler<TCommand> : IConsoleCommandHandler, IAsyncCommandHandler<TCommand> where TCommand : ConsoleCommand
     {
@@ -21,8 +21,11 @@ namespace Sellalor.MaxDb.Vss.Commands
             try
             {
                 await HandleAsync(cmd).ConfigureAwait(false);
-                // Any exit code a handler set is replaced with 0 once it returns without throwing.
-                cmd.ExitCode = 0;
+                // An exit code the handler set, such as -1, is kept; an unset one becomes 0.
+                if (cmd.ExitCode == int.MinValue)
+                {
+                    cmd.ExitCode = 0;
+                }
                 return;
             }
             catch (MissingArgumentException x)

@@ -75,7 +75,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
                     Console.WriteLine();
 
                     Console.Write("Select MaxDB installation for JDBC client: ");
-                    var input = Console.ReadLine();
+                    var input = Console.ReadLine() ?? throw new ApplicationException("Missing installation (-i).");
 
                     // Input is matched case-insensitively by switching to the upper-cased form
                     // only when that form is in the list, so names that aren't all upper case
@@ -83,8 +83,8 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
                     if (dbmInstallations.Contains(input?.ToUpperInvariant()))
                         input = input?.ToUpperInvariant();
 
-                    // Empty input is accepted as is and later resets the lookup to default; a null
-                    // from end of input is not, so it falls through to the number check.
+                    // Empty input is accepted as is and later resets the lookup to default; the end
+                    // of input fails above.
                     if (dbmInstallations.Contains(input) || input == string.Empty)
                     {
                         command.InstallationName = input;

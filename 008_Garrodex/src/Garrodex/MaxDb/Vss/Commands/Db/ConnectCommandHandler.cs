@@ -196,16 +196,18 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
 
             Console.Write("waiting for service: ");
 
-            //wait for service
+            //wait for service; the polling stops once the wait has timed out
+            var stopPolling = new System.Threading.CancellationTokenSource();
             if (!System.Threading.Tasks.Task.Run(() =>
                 {
                     do
                     {
                         System.Threading.Tasks.Task.Delay(1000).Wait();
-                    } while (!_credentialsManager.IsKeyAvailable(databaseName));
+                    } while (!stopPolling.IsCancellationRequested && !_credentialsManager.IsKeyAvailable(databaseName));
 
                 }).Wait(new TimeSpan(0, 1, 0)))
             {
+                stopPolling.Cancel();
                 throw new TimeoutException("no response from service");
             }
 

@@ -27,9 +27,9 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                 return result;
             if (!Username.Contains(","))
                 return result;
-            // Only the part after the first comma is used as the password, so a password
-            // containing a comma is cut off. Example: "CONTROL,a,b" gives password "a".
-            var credentials = Username.Split(',');
+            // Everything after the first comma is the password, so it may itself hold commas.
+            // Example: "CONTROL,a,b" gives password "a,b".
+            var credentials = Username.Split(new[] { ',' }, 2);
             Username = credentials[0];
             Password = new SecureString();
             foreach (var c in credentials[1])

@@ -8,7 +8,10 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
     /// </summary>
     class DisconnectCommand : DbCommand
     {
-        [SwitchArgument('r', false, Description = "Run mode (no service operations)")]
+        /// <summary>
+        /// Skips the stop and uninstall steps; the user is still removed.
+        /// </summary>
+        [SwitchArgument('r', "run", false, Description = "run mode, do not check service")]
         public bool RunMode { get; set; }
     }
 }

@@ -81,9 +81,8 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                     }
                 }
 
-                // Only the null check applies here, so a whitespace-only -m value would already
-                // have failed the file check above.
-                if (command.DataVolumeMetadataPath == null)
+                // A blank -m value skipped the file check above, so it counts as not found here.
+                if (string.IsNullOrWhiteSpace(command.DataVolumeMetadataPath))
                 {
                     var metadataFileByDataPath = Path.Combine(_fileSystemService.GetDataPath(command.DatabaseName),
                         "datavolume.metadata");
@@ -96,7 +95,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
 
             // Checked after the session is disposed, so the connection is closed before the inner
             // handler runs.
-            if (command.DataVolumeMetadataPath == null)
+            if (string.IsNullOrWhiteSpace(command.DataVolumeMetadataPath))
             {
                 throw new FileNotFoundException("Failed to find datavolume metadata file. Consider setting it with the option 'm'.");
             }

@@ -29,7 +29,8 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                 throw new FileNotFoundException($"could not find file '{command.DataVolumeMetadataPath}'");
             }
 
-            // Any file of one byte or more is rejected here, so only an empty file passes.
+            // The size is in megabytes (GetFileSize's default unit), so files of 1 MB or more are
+            // rejected.
             if (_fileSystemService.GetFileSize(command.DataVolumeMetadataPath) >= 1)
             {
                 throw new InvalidOperationException($"could not load large file '{command.DataVolumeMetadataPath}'");

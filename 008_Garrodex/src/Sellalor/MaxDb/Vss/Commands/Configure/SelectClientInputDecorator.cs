@@ -79,7 +79,7 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
 
                     Console.WriteLine();
                     Console.Write("Select MaxDB installation for JDBC client: ");
-                    var input = Console.ReadLine();
+                    var input = Console.ReadLine() ?? throw new ApplicationException("Missing installation (-i).");
                     // An exact name match comes first, even when the case differs; after that the
                     // input is tried as a list index.
                     if (installations.Contains(input?.ToUpperInvariant()))
@@ -88,7 +88,7 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
                     }
 
                     // Empty input clears the name, which the inner handler takes as a reset to the
-                    // default lookup; a null (end of input) does not match and is not accepted.
+                    // default lookup; the end of input fails above.
                     if (installations.Contains(input) || input == string.Empty)
                     {
                         command.InstallationName = input;
@@ -98,8 +98,7 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
                     int idx;
                     try
                     {
-                        // Convert.ToInt32(null) returns 0, so a null input selects entry 0. -2
-                        // marks text that is not a number.
+                        // -2 marks text that is not a number.
                         idx = Convert.ToInt32(input);
                     }
                     catch (Exception)
