@@ -54,14 +54,14 @@ abstract class BackupOperationBase
         }
 
         _logger.LogDebug("Adding missing volumes.");
-        // Every volume from the backup is sent with its number, path, type and size, in the order
-        // stored in the metadata.
-        foreach (var volume in backupVolumes)
+        // Each backup volume whose number the database lacks is sent with its number, path, type
+        // and size, in the order stored in the metadata.
+        foreach (var volume in backupVolumes.Where(b => currentVolumes.All(v => v.Number != b.Number)))
         {
             _logger.LogDebug("Adding Volume {Number}, Size {Size}, Type {Type}, Path {Path}", volume.Number,
                 volume.Size, volume.Type, volume.Path);
 
-            await dbAdminSession.SendCommandAsync($"ADD DATAVOLUME {volume.Number} {volume.Path} {volume.Type} {volume.Size}").ConfigureAwait(false);
+            await dbAdminSession.SendCommandAsync($"ADD DATAVOLUME {volume.Number} \"{volume.Path}\" {volume.Type} {volume.Size}").ConfigureAwait(false);
 
         }
     }
@@ -78,13 +78,19 @@ abstract class BackupOperationBase
             // before building the query; for example, a\b becomes a\\b and o'x becomes o\'x.
             var escapedInstanceName = (instanceName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
             string? servicePath = null;
+            string? serviceAccountName = null;
             using (var searcher = new ManagementObjectSearcher(new SelectQuery(
-                $"SELECT PathName FROM Win32_Service WHERE Name = '{escapedInstanceName}'")))
+                $"SELECT PathName, StartName FROM Win32_Service WHERE Name = '{escapedInstanceName}'")))
+            using (var services = searcher.Get())
             {
                 // Service names are unique, so at most one row is expected; if several came back,
-                // the last PathName would win.
-                foreach (ManagementObject service in searcher.Get())
-                    servicePath = service["PathName"] as string;
+                // the last one would win. StartName is the account the service runs as.
+                foreach (ManagementObject service in services)
+                    using (service)
+                    {
+                        servicePath = service["PathName"] as string;
+                        serviceAccountName = service["StartName"] as string;
+                    }
             }
 
             // This throw is caught by the outer catch at the end of the method, so a missing
@@ -92,7 +98,7 @@ abstract class BackupOperationBase
             // failing the restore.
             if (servicePath == null) throw new Exception($"Service Instance {instanceName} not found.");
             // All quotes are stripped, not just the outer pair, so "C:\db\serv.exe" becomes
-            // C:\db\serv.exe before the value is logged and passed to NTAccount.
+            // C:\db\serv.exe before the value is logged.
             if (servicePath.StartsWith("\"")) servicePath = servicePath.Replace("\"", string.Empty);
 
             logger.LogDebug("Service Path: {ServicePath}",servicePath);
@@ -123,7 +129,7 @@ abstract class BackupOperationBase
                 logger.LogDebug(ex, "translate exception");
             }
 
-            var serviceWriteAccess = new AccountSidResolver(new NTAccount(servicePath));
+            var serviceWriteAccess = new AccountSidResolver(new NTAccount(serviceAccountName));
             var sdbOperatorReadAccess = sdbOperatorSID != (SecurityIdentifier?)null ? new AccountSidResolver(sdbOperatorSID) : null;
             var sdbOperatorWriteAccess = serviceAccountSID != (SecurityIdentifier?)null ? new AccountSidResolver(serviceAccountSID) : null;
             var agentOperatorWriteAccess = serviceAccount != (NTAccount?)null ? new AccountSidResolver(serviceAccount) : null;
@@ -183,13 +189,13 @@ abstract class BackupOperationBase
                     if (!serviceWriteAccess.HasExplicitAccess(dirInfo, FileSystemRights.FullControl))
                     {
                         serviceWriteAccess.AddRecursively(dirInfo, FileSystemRights.FullControl);
-                        executingOp.AddInformation($"Granting {vol} FullControl recursively to {servicePath}...");
+                        executingOp.AddInformation($"Granting {vol} FullControl recursively to {serviceAccountName}...");
                     }
                 }
                 catch (Exception ex)
                 {
-                    logger.LogDebug(ex, "Unable to remove Access rights on folder {Path} and account {Account}", vol, servicePath);
-                    executingOp.AddWarning($"Unable to remove Access rights on folder {vol} and account {servicePath}...");
+                    logger.LogDebug(ex, "Unable to remove Access rights on folder {Path} and account {Account}", vol, serviceAccountName);
+                    executingOp.AddWarning($"Unable to remove Access rights on folder {vol} and account {serviceAccountName}...");
                 }
 
                 try
@@ -221,7 +227,7 @@ abstract class BackupOperationBase
 
             }
 
-            var serviceFileWriteAccess = new AccountSidResolver2(new NTAccount(servicePath));
+            var serviceFileWriteAccess = new AccountSidResolver2(new NTAccount(serviceAccountName));
             var sdbOperatorFileReadAccess = sdbOperatorSID != (SecurityIdentifier?)null ? new AccountSidResolver2(sdbOperatorSID) : null;
             var sdbOperatorFileWriteAccess = serviceAccountSID != (SecurityIdentifier?)null ? new AccountSidResolver2(serviceAccountSID) : null;
             var agentOperatorFileWriteAccess = serviceAccount != (NTAccount?)null ? new AccountSidResolver2(serviceAccount) : null;
@@ -275,13 +281,13 @@ abstract class BackupOperationBase
                     if (!serviceFileWriteAccess.HasExplicitAccess(dirInfo, FileSystemRights.FullControl))
                     {
                         serviceFileWriteAccess.AddExplicitAccess(dirInfo, FileSystemRights.FullControl);
-                        executingOp.AddInformation($"Granting {filePath} FullControl to {servicePath}...");
+                        executingOp.AddInformation($"Granting {filePath} FullControl to {serviceAccountName}...");
                     }
                 }
                 catch (Exception ex)
                 {
-                    logger.LogDebug(ex, "Unable to set access rights on folder {Path} and account {Account}", filePath, servicePath);
-                    executingOp.AddWarning($"Unable to set access rights on folder {filePath} and account {servicePath}...");
+                    logger.LogDebug(ex, "Unable to set access rights on folder {Path} and account {Account}", filePath, serviceAccountName);
+                    executingOp.AddWarning($"Unable to set access rights on folder {filePath} and account {serviceAccountName}...");
                 }
                 try
                 {
@@ -382,7 +388,7 @@ abstract class BackupOperationBase
             // Volumes are paired by number, not by position, so the order of either list does not
             // affect the result.
             var dbVolume = dbVolumes.FirstOrDefault(v => v.Number == volInfo.Number);
-            if (dbVolume == null) continue;
+            if (dbVolume == null) return false;
 
             // Path, size and type must all be equal; the first difference found ends the check
             // with false.

@@ -49,6 +49,7 @@ internal sealed class FreezeCommandHandler : IAsyncCommandHandler<FreezeCommand>
         {
             // Backup of logvolume only: autorecovery is not permitted or needed
             _logger.LogDebug("No file-backup: skipping AutoRecovery");
+            await _inner.HandleAsync(command).ConfigureAwait(false);
             return;
         }
 
@@ -59,6 +60,7 @@ internal sealed class FreezeCommandHandler : IAsyncCommandHandler<FreezeCommand>
         {
             // Copy backup without log backup: don't initiate automatic recovery
             _logger.LogDebug("Copy backup without log backup: skipping AutoRecovery");
+            await _inner.HandleAsync(command).ConfigureAwait(false);
             return;
         }
 
