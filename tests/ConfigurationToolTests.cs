@@ -79,15 +79,15 @@ namespace Backend.Tests
             Assert.Equal(0, MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer OFFDB", "full", "--component", "SDB_CopyBackupSettings").ExitCode);
             var metadata = Path.GetTempFileName();
             File.WriteAllText(metadata, "{\"DatabaseName\":\"OFFDB\",\"Options\":{\"MediaName\":\"VSS\",\"SnapshotBackup\":true},\"Volumes\":[" +
-                "{\"Number\":1,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data/DISKD0001\"},{\"Number\":2,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data 2/DISKD0002\"}]}");
+                "{\"Number\":1,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data/DISKD0001\"},{\"Number\":3,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data 2/DISKD0003\"}]}");
 
             var (output, exitCode) = MaxDbServerFixture.Run(Tool, "autorecovery", "-d", "OFFDB", "-u", "DBADMIN,secret", "-m", metadata);
             Assert.True(exitCode == 0, output);
             Assert.False(File.Exists(metadata));
             var session = new LORSAVIA.MaxDb.Dbm.AuthenticatedDbmSessionManager("localhost", "OFFDB", "DBADMIN", MaxDbServerFixture.Secure("secret")).GetSession();
             Assert.Contains("|RESTORE|", session.SendCommand("backup_history_list full -d 1"));
-            // the volumes of the backup are set up again, a path with a space whole
-            Assert.Contains("/tmp/maxdb/OFFDB/data 2/DISKD0002", session.SendCommand("info data"));
+            // a backed-up volume number the database lacks is set up, a path with a space whole
+            Assert.Contains("/tmp/maxdb/OFFDB/data 2/DISKD0003", session.SendCommand("info data"));
             Assert.Equal(255, MaxDbServerFixture.Run(Tool, "autorecovery", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret", "-m", metadata).ExitCode);
             MaxDbServerFixture.Run(Tool, "disconnect", "-d", "OFFDB", "-u", "DBADMIN,secret");
         }
