@@ -75,21 +75,22 @@ namespace Backend.Tests
         [Fact]
         public void AutoRecoveryHasTheWriterServiceRecoverFromTheSnapshotBackup()
         {
-            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "connect", "-d", "OFFDB", "-u", "DBADMIN,secret").ExitCode);
+            // OFFDB's administrator password holds a comma
+            Assert.Equal(0, MaxDbServerFixture.Run(Tool, "connect", "-d", "OFFDB", "-u", "DBADMIN,sec,ret").ExitCode);
             Assert.Equal(0, MaxDbServerFixture.Run("VssRequestor", "backup", "MaxDB VSS Instance Writer OFFDB", "full", "--component", "SDB_CopyBackupSettings").ExitCode);
             var metadata = Path.GetTempFileName();
             File.WriteAllText(metadata, "{\"DatabaseName\":\"OFFDB\",\"Options\":{\"MediaName\":\"VSS\",\"SnapshotBackup\":true},\"Volumes\":[" +
                 "{\"Number\":1,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data/DISKD0001\"},{\"Number\":3,\"Size\":128000,\"Type\":\"F\",\"Path\":\"/tmp/maxdb/OFFDB/data 2/DISKD0003\"}]}");
 
-            var (output, exitCode) = MaxDbServerFixture.Run(Tool, "autorecovery", "-d", "OFFDB", "-u", "DBADMIN,secret", "-m", metadata);
+            var (output, exitCode) = MaxDbServerFixture.Run(Tool, "autorecovery", "-d", "OFFDB", "-u", "DBADMIN,sec,ret", "-m", metadata);
             Assert.True(exitCode == 0, output);
             Assert.False(File.Exists(metadata));
-            var session = new LORSAVIA.MaxDb.Dbm.AuthenticatedDbmSessionManager("localhost", "OFFDB", "DBADMIN", MaxDbServerFixture.Secure("secret")).GetSession();
+            var session = new LORSAVIA.MaxDb.Dbm.AuthenticatedDbmSessionManager("localhost", "OFFDB", "DBADMIN", MaxDbServerFixture.Secure("sec,ret")).GetSession();
             Assert.Contains("|RESTORE|", session.SendCommand("backup_history_list full -d 1"));
             // a backed-up volume number the database lacks is set up, a path with a space whole
             Assert.Contains("/tmp/maxdb/OFFDB/data 2/DISKD0003", session.SendCommand("info data"));
             Assert.Equal(255, MaxDbServerFixture.Run(Tool, "autorecovery", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret", "-m", metadata).ExitCode);
-            MaxDbServerFixture.Run(Tool, "disconnect", "-d", "OFFDB", "-u", "DBADMIN,secret");
+            MaxDbServerFixture.Run(Tool, "disconnect", "-d", "OFFDB", "-u", "DBADMIN,sec,ret");
         }
 
         [Fact]
@@ -122,8 +123,11 @@ namespace Backend.Tests
             using (var provider = _server.Logon())
                 Assert.Contains("|RESTORE|", provider.GetSession().SendCommand("backup_history_list full -d 1"));
 
+            var credentials = Path.Combine(new LORSAVIA.MaxDb.Vss.FileSystemService().GetDataPath(MaxDbServerFixture.Database), "LiveViewSettings.Sec.xml");
+            Assert.True(File.Exists(credentials));
             Assert.Equal(0, MaxDbServerFixture.Run(Tool, "disconnect", "-d", MaxDbServerFixture.Database, "-u", "DBADMIN,secret").ExitCode);
             Assert.Throws<InvalidOperationException>(() => new ServiceController("WelviFen.VssWriter$" + MaxDbServerFixture.Database).Status);
+            Assert.False(File.Exists(credentials));
         }
     }
 }

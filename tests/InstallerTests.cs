@@ -55,13 +55,25 @@ namespace Backend.Tests
         public void MoveServicesAndMoveAppFolderMoveToTheNewInstallation()
         {
             Writer("install", "INSTC");
+            // an image path whose opening quote is not its first character
+            string oldImagePath;
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WelviFen.VssWriter$INSTC", true))
+            {
+                oldImagePath = (string)key.GetValue("ImagePath");
+                key.SetValue("ImagePath", " " + oldImagePath);
+            }
             var folderName = "Instance_" + Guid.NewGuid().ToString("N");
             var oldWriterFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"belraNia\WelviFen\VSSWriter\", folderName);
             Directory.CreateDirectory(oldWriterFolder);
+            // empty vendor folders nested two deep are cleaned up whole
+            var oldVendorFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "belraNia");
+            Directory.CreateDirectory(Path.Combine(oldVendorFolder, "WelviFen", "VSSWriter"));
 
             var (log, exitCode) = RunActions("MoveServices", "MoveAppFolder", "INSTALLFOLDER=/opt/newwriter");
             Assert.Equal(0, exitCode);
+            Assert.Contains($"moving service from '{oldImagePath.Split('"')[1]}' to", log);
             Assert.Contains("moving writer folder " + folderName, log);
+            Assert.False(Directory.Exists(oldVendorFolder), log);
             Assert.True(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"garrodex\WelviFen\VSSWriter\", folderName)));
             Assert.False(Directory.Exists(oldWriterFolder));
             using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\WelviFen.VssWriter$INSTC"))
