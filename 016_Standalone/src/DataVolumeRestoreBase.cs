@@ -87,9 +87,9 @@ internal abstract class DataVolumeRestoreBase
   /// Volumes are matched by number; a backed-up number missing from the current configuration is a
   /// mismatch.
   /// </summary>
-  protected bool VolumesMatch(DataVolumesBackupMetaData data, string parameterName)
+  protected bool VolumesMatch(DataVolumesBackupMetaData data, string basePath)
   {
-    var currentConfiguration = IdentifyCommandHandler.ReadDataVolumes(this.sessionProvider.GetSession(), parameterName, this.log).ToArray();
+    var currentConfiguration = IdentifyCommandHandler.ReadDataVolumes(this.sessionProvider.GetSession(), basePath, this.log).ToArray();
 
     if (currentConfiguration.Length != data.Volumes.Length)
     {
@@ -125,9 +125,9 @@ internal abstract class DataVolumeRestoreBase
     return true;
   }
 
-  protected void SyncVolumes(DataVolumesBackupMetaData data, string parameterName)
+  protected void SyncVolumes(DataVolumesBackupMetaData data, string basePath)
   {
-    var currentConfiguration = IdentifyCommandHandler.ReadDataVolumes(this.sessionProvider.GetSession(), parameterName, this.log).ToArray();
+    var currentConfiguration = IdentifyCommandHandler.ReadDataVolumes(this.sessionProvider.GetSession(), basePath, this.log).ToArray();
 
     // Removes only the current volumes numbered above the backed-up count, which assumes volumes
     // are numbered from 1 without gaps.

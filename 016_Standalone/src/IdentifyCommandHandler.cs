@@ -63,8 +63,6 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
                 metadataDocument?.AddDatabaseFiles(null, string.Format("DB_{0}", _writerConfigurationService.DatabaseName), volPath, volName, VssFileSpecificationBackupType.Full);
             }
 
-            const VssComponentType compVolume = VssComponentType.Database;
-           
             // Only log volumes on local paths are reported; any others are left out of the
             // metadata.
             var localLogVolumes = ReadFileLogs(dbmSession, versionString, _log).Where(vol => _fileSystemService.IsLocalPath(vol.FilePath));
@@ -73,7 +71,7 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
             {
                 // Each log volume gets its own component, keyed by its media name, so log volumes
                 // can be selected one by one.
-                metadataDocument?.AddComponent(compVolume, "LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), string.Format("LOG_{0}", vol.Media),false, true, true, true, VssComponentFlags.BackupRecovery);
+                metadataDocument?.AddComponent(VssComponentType.Database, "LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), string.Format("LOG_{0}", vol.Media),false, true, true, true, VssComponentFlags.BackupRecovery);
                 metadataDocument?.AddDatabaseLogFiles("LOG", string.Format("DBLOG_{0}_{1}", _writerConfigurationService.DatabaseName, vol.Media), vol.FilePath, vol.FileName, VssFileSpecificationBackupType.Log);
             }
 
@@ -104,7 +102,7 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
             uint volNumber;
             uint volSize;
             char volType;
-            string r;
+            string volPath;
             try
             {
                 var number = resultParts[0].Trim();
@@ -114,10 +112,10 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
                 volSize = Convert.ToUInt32(resultParts[1].Trim());
                 // Only the first character of the type column is kept.
                 volType = resultParts[2].Trim()[0];
-                r = resultParts[3].Trim();
-                if (!Path.IsPathRooted(r))
+                volPath = resultParts[3].Trim();
+                if (!Path.IsPathRooted(volPath))
                 {
-                    r = Path.Combine(basePath, r);
+                    volPath = Path.Combine(basePath, volPath);
                 }
             }
             catch (Exception e)
@@ -127,7 +125,7 @@ internal sealed class IdentifyCommandHandler : ICommandHandler<IdentifyCommand>
                 continue;
             }
 
-            yield return new DataVolumeInfo { Number = volNumber, Size = volSize, Type = volType, Path = r };
+            yield return new DataVolumeInfo { Number = volNumber, Size = volSize, Type = volType, Path = volPath };
         }
     }
 

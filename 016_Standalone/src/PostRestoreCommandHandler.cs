@@ -21,7 +21,7 @@ internal sealed class PostRestoreCommandHandler : DataVolumeRestoreBase, IComman
 
     public void Handle(PostRestoreCommand command)
     {
-        // Throws if no session lorsavia created for this id, since the manager indexes the dictionary
+        // Throws if no session was created for this id, since the manager indexes the dictionary
         // directly.
         var session = _sessionManager.GetSession(command.SessionId);
         if (!session.ComponentMode)

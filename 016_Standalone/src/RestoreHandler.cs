@@ -87,7 +87,7 @@ internal sealed class RestoreHandler : DataVolumeRestoreBase, ICommandHandler<Pr
         // The catalog is recreated in both modes, before the mode check below.
         this._DbmSessionProvider.GetSession().SendCommand("recover_cata");
 
-        // Outside component mode no metadata lorsavia read, so volumes cannot be synchronized.
+        // Outside component mode no metadata was read, so volumes cannot be synchronized.
         if (!restoreSession.ComponentMode)
         {
             // Without components we can not create volumes.

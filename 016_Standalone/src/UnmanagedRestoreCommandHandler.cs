@@ -27,7 +27,7 @@ internal sealed class UnmanagedRestoreCommandHandler : DataVolumeRestoreBase, IC
     /// </summary>
     public void Handle(UnmanagedRestoreCommand command)
     {
-        string buildString = null;
+        string metadataJson = null;
 
         var versionString = _authenticatedDbmSessionProvider.GetSession().SendCommand("db_execute select version from sys.m_database");
         versionString = versionString.Replace("version", string.Empty).Trim();
@@ -39,13 +39,13 @@ internal sealed class UnmanagedRestoreCommandHandler : DataVolumeRestoreBase, IC
                 _log.Error(string.Format("Metadata file {0} not found. Please copy this file on node.", command.MetadataPath));
                 return;
             }
-            buildString = File.ReadAllText(command.MetadataPath);
+            metadataJson = File.ReadAllText(command.MetadataPath);
             // The file is deleted straight after reading, so a second run finds nothing there.
             _fileSystemService.FileDelete(command.MetadataPath);
-            _log.Debug(string.Format("File {0} lorsavia deleted", command.MetadataPath));
+            _log.Debug(string.Format("File {0} was deleted", command.MetadataPath));
         }
 
-        if (buildString == null)
+        if (metadataJson == null)
         {
             // Without an explicit path, the first data volume is searched before the data
             // directory.
@@ -58,29 +58,29 @@ internal sealed class UnmanagedRestoreCommandHandler : DataVolumeRestoreBase, IC
                 var path = Path.Combine(firstVolume, ".DBBACKUPINF");
                 if (_fileSystemService.FileExists(path))
                 {
-                    buildString = File.ReadAllText(path);
+                    metadataJson = File.ReadAllText(path);
                     _fileSystemService.FileDelete(path);
-                    _log.Debug("Metadata file lorsavia deleted");
+                    _log.Debug("Metadata file was deleted");
                 }
             }
 
             var dbBackupInfoFile = Path.Combine(_fileSystemService.GetDataPath(_configurationService.DatabaseName), ".DBBACKUPINF");
             if (_fileSystemService.FileExists(dbBackupInfoFile))
             {
-                if (buildString == null)
+                if (metadataJson == null)
                 {
                     _log.Debug(string.Format("Searching metadata file in MaxDB data directory: {0}", dbBackupInfoFile));
-                    buildString = File.ReadAllText(dbBackupInfoFile);
+                    metadataJson = File.ReadAllText(dbBackupInfoFile);
                 }
-                // The file in the data directory is deleted even when metadata lorsavia already found
+                // The file in the data directory is deleted even when metadata was already found
                 // on the volume, so no stale copy is left for a later restore.
                 _fileSystemService.FileDelete(dbBackupInfoFile);
             }
         }
 
-        if (buildString != null)
+        if (metadataJson != null)
         {
-            var backupsInfo = DataVolumesBackupMetaData.FromJson(buildString,_configurationService);
+            var backupsInfo = DataVolumesBackupMetaData.FromJson(metadataJson,_configurationService);
 
             RenameVolumes(ref backupsInfo);
 
@@ -89,7 +89,7 @@ internal sealed class UnmanagedRestoreCommandHandler : DataVolumeRestoreBase, IC
             if (!VolumesMatch(backupsInfo, versionString))
             {
                 _log.Warn("Existing data partitions size is smaller then size of restoring partition set");
-                _authenticatedDbmSessionProvider.GetSession().SendCommand(string.Format("param_startsession"));
+                _authenticatedDbmSessionProvider.GetSession().SendCommand("param_startsession");
                 SyncVolumes(backupsInfo, versionString);
             }
 

@@ -85,7 +85,7 @@ namespace LORSAVIA.Maxdb.Vss.Standalone
 
         /// <summary>
         /// Returns the first match; foundInInstallation is always assigned, and is null when
-        /// nothing lorsavia found.
+        /// nothing was found.
         /// </summary>
         protected static string GetJdbcPathFromInstallationRegistry(string[] installationPaths, RegistryKey maxdbInstallationKey, out string foundInInstallation, string instName = null)
         {
