@@ -49,15 +49,14 @@ namespace LORSAVIA.MaxDb.Vss
         /// this, callers cannot append to Password and must assign a new instance instead. A null
         /// Password in the settings throws before Username is assigned.
         /// </summary>
-        public void ImportUnsecureSettings(UnsecureCredentialsSettings securedSettings)
+        public void ImportUnsecureSettings(UnsecureCredentialsSettings unsecureSettings)
         {
             Password = new SecureString();
-            var unprotectedPwdCharacters = securedSettings.Password;
-            foreach (var pwdCharacter in unprotectedPwdCharacters) {
+            foreach (var pwdCharacter in unsecureSettings.Password) {
                 Password.AppendChar(pwdCharacter);
             }
             Password.MakeReadOnly();
-            Username = securedSettings.Username;
+            Username = unsecureSettings.Username;
         }
     }
 }

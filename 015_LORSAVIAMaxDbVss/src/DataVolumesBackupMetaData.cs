@@ -52,9 +52,9 @@ namespace LORSAVIA.MaxDb.Vss
         /// </summary>
         public static DataVolumesBackupMetaData FromJson(string json, IWriterConfigurationService configurationService)
         {
-            var dvmd = JsonConvert.DeserializeObject<DataVolumesBackupMetaData>(json);
-            dvmd.AfterDeserialized(configurationService);
-            return dvmd;
+            var metaData = JsonConvert.DeserializeObject<DataVolumesBackupMetaData>(json);
+            metaData.AfterDeserialized(configurationService);
+            return metaData;
         }
 
         private void AfterDeserialized(IWriterConfigurationService configurationService)

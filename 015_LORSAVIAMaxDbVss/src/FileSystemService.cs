@@ -118,7 +118,7 @@ namespace LORSAVIA.MaxDb.Vss
                 rootedPath = Path.GetDirectoryName(path);
             }
             catch (ArgumentException) {
-                rootedPath = null as string;
+                rootedPath = null;
             }
             if (string.IsNullOrEmpty(rootedPath)) {
                 return true;

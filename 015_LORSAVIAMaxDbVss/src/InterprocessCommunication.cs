@@ -17,7 +17,7 @@ namespace LORSAVIA.MaxDb.Vss
 
         /// <summary>
         /// Waits up to 20 seconds for the named mutex. The action runs even if the wait times out.
-        /// The return value tells whether the lock lorsavia held while it ran.
+        /// The return value tells whether the lock was held while it ran.
         /// </summary>
         public static bool MutexSynchronize(string mutexName, Action action)
         {

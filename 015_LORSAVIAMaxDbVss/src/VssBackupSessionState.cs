@@ -16,7 +16,7 @@ namespace LORSAVIA.MaxDb.Vss
         BackupStarted,
 
         /// <summary>
-        /// 	<para>Specifies preparation for backup lorsavia done and thawing has to be made.</para>
+        /// 	<para>Specifies preparation for backup was done and thawing has to be made.</para>
         /// </summary>
         Prepared,
 
