@@ -35,7 +35,7 @@ namespace LORSAVIA.MaxDb.Vss
             _sessionProvider?.Dispose();
             _sessionProvider = _sessionProviderFactory.CreateDbmSessionProvider(databaseName, username, password);
 
-            var session = _sessionProvider.GetSession();
+            _sessionProvider.GetSession();
         }
 
         public void Disconnect()
@@ -149,21 +149,21 @@ namespace LORSAVIA.MaxDb.Vss
         public string GenerateMaxdbPassword()
         {
             var generatedPassword = new StringBuilder();
-            using (var ran = RandomNumberGenerator.Create())
+            using (var random = RandomNumberGenerator.Create())
             {
                 //First char of the password has to be a letter or $,@,#
                 const string ValidValues = "ABCDEFGHIJKLMNOPQRSTUVWXYZ$@#";
                 // Runs exactly once, giving the single leading character.
                 while (generatedPassword.Length == 0)
                 {
-                    generatedPassword.Append(ValidValues[NextIndex(ran, ValidValues.Length)]);
+                    generatedPassword.Append(ValidValues[NextIndex(random, ValidValues.Length)]);
                 }
 
                 const string AdditinalPasswordValidValues = "ABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890$@#";
                 // 17 more characters after the first make 18 in total.
                 for (var i = 17; i > 0;)
                 {
-                    generatedPassword.Append(AdditinalPasswordValidValues[NextIndex(ran, AdditinalPasswordValidValues.Length)]);
+                    generatedPassword.Append(AdditinalPasswordValidValues[NextIndex(random, AdditinalPasswordValidValues.Length)]);
                     i--;
                 }
             }

@@ -122,8 +122,7 @@ namespace LORSAVIA.MaxDb.Vss
         /// </summary>
         public void Synchronize(string databaseName, Action action)
         {
-            const string mutexNamePrefix = @"WelviFenVSSWriterConfigLock_";
-            var success = InterprocessCommunication.MutexSynchronize(mutexNamePrefix+databaseName, action);
+            var success = InterprocessCommunication.MutexSynchronize(InterprocessCommunication.ConfigMutexPrefix+databaseName, action);
             if (!success)
             {
                 throw new System.TimeoutException(@"Timeout waiting for exclusive access to configuration");

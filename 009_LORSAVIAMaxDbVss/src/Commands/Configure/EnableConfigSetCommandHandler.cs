@@ -26,36 +26,36 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
                 return;
             }
 
-            var osConfig = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
-            var config = osConfig.GetSettings();
+            var settingsProvider = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
+            var settings = settingsProvider.GetSettings();
 
             switch (command.ConfigSet)
             {
                 case ConfigSet.Default:
                     // Plain VSS snapshots with log backup before the snapshot only. No
                     // autorecovery, no volume copy and no log truncation.
-                    config.MediaName = "VSS";
-                    config.EnableAutoRecovery = false;
-                    config.CopyBackupDataVolumeBehaviour = CopyBackupDataVolumeBehaviour.None;
-                    config.LogSettings.BackupBeforeSnapshot = true;
-                    config.LogSettings.BackupOnBackupComplete = false;
-                    config.LogSettings.TruncateOnBackupComplete = LogTruncateMode.None;
+                    settings.MediaName = "VSS";
+                    settings.EnableAutoRecovery = false;
+                    settings.CopyBackupDataVolumeBehaviour = CopyBackupDataVolumeBehaviour.None;
+                    settings.LogSettings.BackupBeforeSnapshot = true;
+                    settings.LogSettings.BackupOnBackupComplete = false;
+                    settings.LogSettings.TruncateOnBackupComplete = LogTruncateMode.None;
                     break;
                 case ConfigSet.Veeam:
                     // Enables autorecovery, copies data volumes to the backup medium, and backs up
                     // and truncates the log when the backup completes.
-                    config.MediaName = "Veeam";
-                    config.EnableAutoRecovery = true;
-                    config.CopyBackupDataVolumeBehaviour = CopyBackupDataVolumeBehaviour.BackupMedium;
-                    config.LogSettings.BackupBeforeSnapshot = true;
-                    config.LogSettings.BackupOnBackupComplete = true;
-                    config.LogSettings.TruncateOnBackupComplete = LogTruncateMode.Snapshot;
+                    settings.MediaName = "Veeam";
+                    settings.EnableAutoRecovery = true;
+                    settings.CopyBackupDataVolumeBehaviour = CopyBackupDataVolumeBehaviour.BackupMedium;
+                    settings.LogSettings.BackupBeforeSnapshot = true;
+                    settings.LogSettings.BackupOnBackupComplete = true;
+                    settings.LogSettings.TruncateOnBackupComplete = LogTruncateMode.Snapshot;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
 
-            osConfig.SaveSettings();
+            settingsProvider.SaveSettings();
         }
     }
 }

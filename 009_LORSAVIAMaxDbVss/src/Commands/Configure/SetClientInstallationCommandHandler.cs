@@ -29,8 +29,8 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
                 return;
             }
 
-            var osConfig = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
-            var clientLookupConfig = osConfig.GetMaxDbSettings();
+            var settingsProvider = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
+            var clientLookupConfig = settingsProvider.GetMaxDbSettings();
             var installations = configService.GetDatabaseInstallationsWithClients();
 
             if (string.IsNullOrWhiteSpace(command.InstallationName))
@@ -38,7 +38,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
                 // An empty name reaches this point from the decorator's default choice, so no
                 // installation check is done.
                 clientLookupConfig.ClientLookup.Clear();
-                osConfig.SaveSettings();
+                settingsProvider.SaveSettings();
                 Console.WriteLine("Client library lookup has been reset to default.");
                 return;
             }
@@ -51,7 +51,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Configure
             clientLookupConfig.ClientLookup.Clear();
             clientLookupConfig.ClientLookup.Add(new InstallationNameDbClientLibLookupExtensionElement {Name = command.InstallationName});
 
-            osConfig.SaveSettings();
+            settingsProvider.SaveSettings();
             Console.WriteLine(string.Format("Configured changed - client lookup will use installation '{0}'.", command.InstallationName));
         }
     }

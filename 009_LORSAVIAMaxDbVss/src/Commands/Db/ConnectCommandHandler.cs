@@ -139,33 +139,33 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
 
                 // Only rights that are missing are passed on. The password is passed on every run,
                 // so an existing user also gets this run's password, which is the one saved later.
-                var right = userRights as string[] ?? userRights.ToArray();
+                var rights = userRights as string[] ?? userRights.ToArray();
                 var missingRights = new System.Collections.Generic.List<string>();
-                if (!right.Contains("Backup"))
+                if (!rights.Contains("Backup"))
                 {
                     missingRights.Add("Backup");
                 }
-                if (!right.Contains("ParamFull"))
+                if (!rights.Contains("ParamFull"))
                 {
                     missingRights.Add("ParamFull");
                 }
-                if (!right.Contains("DBInfoRead"))
+                if (!rights.Contains("DBInfoRead"))
                 {
                     missingRights.Add("DBInfoRead");
                 }
-                if (!right.Contains("DBStop"))
+                if (!rights.Contains("DBStop"))
                 {
                     missingRights.Add("DBStop");
                 }
-                if (!right.Contains("Recovery"))
+                if (!rights.Contains("Recovery"))
                 {
                     missingRights.Add("Recovery");
                 }
-                if (!right.Contains("EvtDispMgm"))
+                if (!rights.Contains("EvtDispMgm"))
                 {
                     missingRights.Add("EvtDispMgm");
                 }
-                if (!right.Contains("AccessUtility"))
+                if (!rights.Contains("AccessUtility"))
                 {
                     missingRights.Add("AccessUtility");
                 }

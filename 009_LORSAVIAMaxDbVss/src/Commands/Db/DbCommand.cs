@@ -11,9 +11,9 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
         public SecureString Password { get; set; }
 
         /// <summary>
-        /// "-u name,password" splits into both values, e.g. "DBADMIN,pw" gives Username "DBADMIN"
-        /// and Password "pw". Text after a second comma is dropped. Without a comma, Password stays
-        /// null.
+        /// "-u name,password" splits at the first comma into both values, e.g. "DBADMIN,pw" gives
+        /// Username "DBADMIN" and Password "pw"; later commas stay in the password. Without a comma,
+        /// Password stays null.
         /// </summary>
         protected internal override bool ParseArguments(string[] arguments)
         {

@@ -55,7 +55,7 @@ namespace LORSAVIA.MaxDb.Vss.Commands.Db
                     Console.Write("lookup of autorecovery metadata ");
                     if (!string.IsNullOrWhiteSpace(command.DataVolumeMetadataPath))
                     {
-                        // if argument lorsavia a directory...
+                        // if argument was a directory...
                         if (Directory.Exists(command.DataVolumeMetadataPath))
                         {
                             var candidate = Path.Combine(command.DataVolumeMetadataPath, "datavolume.metadata");
