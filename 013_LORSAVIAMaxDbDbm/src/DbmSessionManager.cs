@@ -30,17 +30,17 @@ namespace LORSAVIA.MaxDb.Dbm
         public IDbmSession GetSession()
         {
             // A session opened by this call is returned unchecked; only an existing one is tested.
-            var hasToCreateNewSession = false;
+            var isNewSession = false;
             if (_reusedSession == null)
             {
                 // If opening throws, the field stays null and the next call tries again.
                 _reusedSession = CreateReusedSession();
-                hasToCreateNewSession = true;
+                isNewSession = true;
             }
 
             // An existing session that reports itself disconnected is closed, its inner session is
             // disposed, and a new one replaces it.
-            if (!hasToCreateNewSession && !_reusedSession.IsConnected)
+            if (!isNewSession && !_reusedSession.IsConnected)
             {
                 _reusedSession.Close();
                 _reusedSession.InnerDbmSession?.Dispose();
@@ -58,16 +58,16 @@ namespace LORSAVIA.MaxDb.Dbm
 
         public async Task<IDbmSession> GetSessionAsync(CancellationToken cancellationToken)
         {
-            var hasToCreateNewSession = false;
+            var isNewSession = false;
             if (_reusedSession == null)
             {
                 _reusedSession = new ReusedDbmSession(await _dbmClient.OpenSessionAsync(Hostname,
                     DatabaseName, cancellationToken));
-                hasToCreateNewSession = true;
+                isNewSession = true;
             }
 
             // Same rule as GetSession: a session opened by this call skips the connection check.
-            if (hasToCreateNewSession || await _reusedSession.IsConnectedAsync(cancellationToken))
+            if (isNewSession || await _reusedSession.IsConnectedAsync(cancellationToken))
                 return _reusedSession;
 
             _reusedSession.Close();

@@ -1,7 +1,7 @@
 namespace LORSAVIA.MaxDb.Dbm
 {
     /// <summary>
-    /// DbClientPath may be null when no client jar lorsavia found.
+    /// DbClientPath may be null when no client jar was found.
     /// </summary>
     public interface IJavaBridgeSetup
     {
