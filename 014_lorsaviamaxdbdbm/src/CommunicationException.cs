@@ -28,7 +28,7 @@ namespace lorsavia.maxdb.dbm
 			using (var __frame = new global::net.sf.jni4net.jni.LocalFrame(__env, 12)) 
 			{
 				// NewObject runs the Java constructor and binds the new Java instance to this
-				// proxy; the base lorsavia passed a null env so that no second Java object is made.
+				// proxy; the base was passed a null env so that no second Java object is made.
 				__env.NewObject(staticClass, j4n__ctorCommunicationException2, this, global::net.sf.jni4net.utils.Convertor.ParStrongCp2J(par0));
 			}
 		}
