@@ -89,16 +89,16 @@ namespace WelviFen.Installer {
             try {
                 var installFolder = session["INSTALLFOLDER"];
                 session.Log("INSTALLFOLDER: " + installFolder);
-                var mbwrinstExe = Path.Combine(installFolder, "VSSWriter", "WelviFen.VssWriter.exe");
+                var writerExePath = Path.Combine(installFolder, "VSSWriter", "WelviFen.VssWriter.exe");
                 // Every service key whose name starts with WelviFen.VssWriter, ignoring case, is
                 // treated as a writer instance.
-                using (var regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services")) {
-                    if (regkey != null) {
-                        foreach (var sk in regkey.GetSubKeyNames()) {
-                            if (!sk.StartsWith("WelviFen.VssWriter", StringComparison.OrdinalIgnoreCase)) continue;
-                            session.Log("Begin of action: found service " + sk);
-                            using (var regkey2 = regkey.OpenSubKey(sk, true)) {
-                                string imagePath = regkey2?.GetValue("ImagePath", "")?.ToString();
+                using (var servicesKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services")) {
+                    if (servicesKey != null) {
+                        foreach (var serviceName in servicesKey.GetSubKeyNames()) {
+                            if (!serviceName.StartsWith("WelviFen.VssWriter", StringComparison.OrdinalIgnoreCase)) continue;
+                            session.Log("Begin of action: found service " + serviceName);
+                            using (var serviceKey = servicesKey.OpenSubKey(serviceName, true)) {
+                                string imagePath = serviceKey?.GetValue("ImagePath", "")?.ToString();
                                 if (imagePath == null) continue;
                                 // Only ImagePath values with a quoted executable are rewritten.
                                 // Unquoted values are skipped.
@@ -115,11 +115,11 @@ namespace WelviFen.Installer {
                                 string args = imagePath.Substring(end + 1).TrimStart();
                                 // The comparison is ordinal and case-sensitive, so a path that
                                 // differs only in case is still rewritten.
-                                if (string.IsNullOrEmpty(mbwrinstExe) ||
-                                    string.Equals(actualImagePath, mbwrinstExe)) continue;
-                                session.Log($"moving service from '{actualImagePath}' to '{mbwrinstExe}'");
-                                imagePath = "\"" + mbwrinstExe + "\" " + args;
-                                regkey2.SetValue("ImagePath", imagePath, Microsoft.Win32.RegistryValueKind.String);
+                                if (string.IsNullOrEmpty(writerExePath) ||
+                                    string.Equals(actualImagePath, writerExePath)) continue;
+                                session.Log($"moving service from '{actualImagePath}' to '{writerExePath}'");
+                                imagePath = "\"" + writerExePath + "\" " + args;
+                                serviceKey.SetValue("ImagePath", imagePath, Microsoft.Win32.RegistryValueKind.String);
 
                             }
                         }

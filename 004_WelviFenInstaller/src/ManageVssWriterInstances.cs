@@ -10,14 +10,14 @@ namespace WelviFen.Installer {
         /// means StopRunningWriters has not run in this process.
         /// </summary>
         private static List<string> _stoppedServices;
-        private static bool _watchdogLorsaviaRunning;
+        private static bool _watchdogWasRunning;
 
         [CustomAction]
         public static ActionResult StopRunningWriters(Session session) {
             session.Log("Begin of action: StopRunningWriters");
             // Reset on every run, so the list holds only services stopped by this run.
             _stoppedServices = new List<string>();
-            _watchdogLorsaviaRunning = false;
+            _watchdogWasRunning = false;
             ServiceController[] services = null;
             try {
                 services = ServiceController.GetServices();
@@ -32,7 +32,7 @@ namespace WelviFen.Installer {
                     try {
                         session.Log("Stopping watchdog service");
                         StopService(service);
-                        _watchdogLorsaviaRunning = true;
+                        _watchdogWasRunning = true;
                         session.Log("Watchdog service stopped");
                     } catch (Exception e) {
                         session.Log("ERROR: could not stop watchdog service. Message: " + e.Message);
@@ -128,7 +128,7 @@ namespace WelviFen.Installer {
                 }
 
                 //start watchdog last
-                if (_watchdogLorsaviaRunning) {
+                if (_watchdogWasRunning) {
                     // The watchdog is restarted only if this installer stopped it, and only after
                     // all writers have been handled, so it cannot interfere with their startup.
                     foreach (var service in services) {
