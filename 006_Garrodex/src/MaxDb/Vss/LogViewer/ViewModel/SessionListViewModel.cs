@@ -21,7 +21,7 @@ public class SessionListViewModel : ViewModelBase, IRecipient<CurrentDatabaseCha
 {
     private readonly ISessionReader _sessionReader;
     private ObservableCollection<SessionLogModel> _sessions = [];
-    private ICollectionView? _viewSource;
+    private ICollectionView? _sessionsView;
     private SessionLogModel? _currentSession;
 
     public SessionListViewModel(IMessenger messenger, ISessionReader sessionReader) : base(messenger)
@@ -117,8 +117,8 @@ public class SessionListViewModel : ViewModelBase, IRecipient<CurrentDatabaseCha
 
     public ICollectionView? SessionsView
     {
-        get => _viewSource;
-        set => SetProperty(ref _viewSource, value);
+        get => _sessionsView;
+        set => SetProperty(ref _sessionsView, value);
     }
 
 

@@ -21,8 +21,8 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
         private readonly IMessenger _messenger;
         private readonly ISessionReader _sessionReader;
 
-        public const string SessionsViewSourcePropertyName = "SessionsView";
-        private ICollectionView _viewSource;
+        public const string SessionsViewPropertyName = "SessionsView";
+        private ICollectionView _sessionsView;
 
         public const string SessionsPropertyName = "Sessions";
         private ObservableCollection<SessionLogModel> _sessions;
@@ -39,8 +39,8 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
 
         public ICollectionView SessionsView
         {
-            get => _viewSource;
-            set => Set(SessionsViewSourcePropertyName, ref _viewSource, value);
+            get => _sessionsView;
+            set => Set(SessionsViewPropertyName, ref _sessionsView, value);
         }
 
         public ObservableCollection<SessionLogModel> Sessions
@@ -172,7 +172,7 @@ namespace Garrodex.Maxdb.Vss.LogViewer.ViewModel
                         else
                         {
                             // A Changed event for an unknown session adds it, so it shows even if
-                            // Created lorsavia missed.
+                            // Created was missed.
                             Sessions.Add(newData);
                         }
 
