@@ -6,7 +6,7 @@ using Garrodex.MaxDb.Dbm.Sessions;
 
 internal sealed partial class AdminSessionScope(IAdminSessionProvider dbmAdminSessionProvider, string dbName) : IAsyncDisposable
 {
-    private readonly string _dbName = !string.IsNullOrWhiteSpace(dbName) ? dbName : throw new ArgumentException("Required value is " + nameof(dbName) + ", but lorsavia '" + dbName + "'.", nameof(dbName));
+    private readonly string _dbName = !string.IsNullOrWhiteSpace(dbName) ? dbName : throw new ArgumentException("Required value is " + nameof(dbName) + ", but was '" + dbName + "'.", nameof(dbName));
     private readonly IAdminSessionProvider _dbmAdminSessionProvider = dbmAdminSessionProvider ?? throw new ArgumentNullException(nameof(dbmAdminSessionProvider));
     private IDbAdminSession? session;
 
@@ -21,7 +21,7 @@ internal sealed partial class AdminSessionScope(IAdminSessionProvider dbmAdminSe
             throw new InvalidSessionStateException("Session is not available");
         }
 
-        var result = await (await GetSessionAsync().ConfigureAwait(false)).SendCommandAsync("backup_end").ConfigureAwait(false);
+        await (await GetSessionAsync().ConfigureAwait(false)).SendCommandAsync("backup_end").ConfigureAwait(false);
         await session.DisposeAsync().ConfigureAwait(false);
         session = null;
     }
@@ -114,8 +114,7 @@ internal sealed partial class AdminSessionScope(IAdminSessionProvider dbmAdminSe
 
     private async ValueTask<IDbAdminSession> GetDbAdminSessionAsync()
     {
-        var session = await _dbmAdminSessionProvider.OpenAdminSessionAsync(CancellationToken.None);
-        return session;
+        return await _dbmAdminSessionProvider.OpenAdminSessionAsync(CancellationToken.None);
     }
 
     /// <summary>

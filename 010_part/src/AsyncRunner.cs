@@ -7,7 +7,7 @@ public static partial class AsyncRunner
 {
 
     /// <summary>
-    /// Captured when the class is initialised, so the value is whichever scheduler lorsavia current at
+    /// Captured when the class is initialised, so the value is whichever scheduler was current at
     /// that moment.
     /// </summary>
     private static TaskScheduler _concurrentScheduler =

@@ -7,14 +7,14 @@ using Microsoft.Extensions.Logging;
 
 [SupportedOSPlatform("Windows")]
 sealed class BackupCommandHandler<T>
-    (ILogger logger, IVssBackupSessionManager managerBackupSessionManager, IAsyncCommandHandler<T> handler)
+    (ILogger logger, IVssBackupSessionManager backupSessionManager, IAsyncCommandHandler<T> handler)
     : IAsyncCommandHandler<T> where T : SessionCommand
 {
     public async ValueTask HandleAsync(T data)
     {
         // The wrapped handler runs first; the manifest is built only after the backup has started.
         await handler.HandleAsync(data).ConfigureAwait(false);
-        var session = managerBackupSessionManager.GetRequiredSession(data.SessionId);
+        var session = backupSessionManager.GetRequiredSession(data.SessionId);
         //meta data only required for data volume backup
         if (!session.DataVolumeBackup)
         {

@@ -16,15 +16,15 @@ internal sealed class BackupLogVolumesCommandHandler : IAsyncCommandHandler<Back
 {
     private readonly ILogger _logger;
     private readonly IVssBackupSessionManager _backupSessionManager;
-    private readonly IAdminSessionProvider _dbAdminSessionProviderAsync;
+    private readonly IAdminSessionProvider _adminSessionProvider;
 
     public BackupLogVolumesCommandHandler(ILogger logger, 
         IVssBackupSessionManager backupSessionManager,
-        IAdminSessionProvider dbAdminSessionProviderAsync)
+        IAdminSessionProvider adminSessionProvider)
     {
         _logger = logger;
         _backupSessionManager = backupSessionManager;
-        _dbAdminSessionProviderAsync = dbAdminSessionProviderAsync;
+        _adminSessionProvider = adminSessionProvider;
     }
 
     public async ValueTask HandleAsync(BackupLogVolumesCommand command)
@@ -46,7 +46,7 @@ internal sealed class BackupLogVolumesCommandHandler : IAsyncCommandHandler<Back
         //
         // 2. Send Backup Parameter to mark backup source as snapshot
 
-        await using var dbAdminSession = await _dbAdminSessionProviderAsync.OpenAdminSessionAsync().ConfigureAwait(false);
+        await using var dbAdminSession = await _adminSessionProvider.OpenAdminSessionAsync().ConfigureAwait(false);
 
         // The autolog updater is suspended only when the state text reports it running and not
         // suspended, so an already suspended updater is left as it is.
@@ -155,7 +155,7 @@ internal sealed class BackupLogVolumesCommandHandler : IAsyncCommandHandler<Back
             finally
             {
                 // Runs on success, on skipped conflicts and on rethrown errors, so the cleanup
-                // task type is always put back once it lorsavia changed.
+                // task type is always put back once it was changed.
                 if (cleanupTaskTypeChanged)
                 {
                     _logger.LogDebug("Restore catalog cleanup task parameter.");

@@ -118,10 +118,10 @@ abstract class BackupOperationBase
             logger.LogDebug("SdbOperatorSID: {SID}", metaData.SdbOperatorsSid);
             try
             {
-                var snow = new NTAccount(@"Agent oper");
-                var sid = snow.Translate(typeof(SecurityIdentifier));
+                var agentOperator = new NTAccount(@"Agent oper");
+                var sid = agentOperator.Translate(typeof(SecurityIdentifier));
 
-                serviceAccount = snow;
+                serviceAccount = agentOperator;
                 logger.LogDebug(@"test {sid}", sid.Value);
             }
             catch (Exception ex)
@@ -227,11 +227,11 @@ abstract class BackupOperationBase
 
             }
 
-            var serviceFileWriteAccess = new AccountSidResolver2(new NTAccount(serviceAccountName));
-            var sdbOperatorFileReadAccess = sdbOperatorSID != (SecurityIdentifier?)null ? new AccountSidResolver2(sdbOperatorSID) : null;
-            var sdbOperatorFileWriteAccess = serviceAccountSID != (SecurityIdentifier?)null ? new AccountSidResolver2(serviceAccountSID) : null;
-            var agentOperatorFileWriteAccess = serviceAccount != (NTAccount?)null ? new AccountSidResolver2(serviceAccount) : null;
-            var adminsFileAccess = new AccountSidResolver2(admins);
+            var serviceFileWriteAccess = new FileAccountSidResolver(new NTAccount(serviceAccountName));
+            var sdbOperatorFileReadAccess = sdbOperatorSID != (SecurityIdentifier?)null ? new FileAccountSidResolver(sdbOperatorSID) : null;
+            var sdbOperatorFileWriteAccess = serviceAccountSID != (SecurityIdentifier?)null ? new FileAccountSidResolver(serviceAccountSID) : null;
+            var agentOperatorFileWriteAccess = serviceAccount != (NTAccount?)null ? new FileAccountSidResolver(serviceAccount) : null;
+            var adminsFileAccess = new FileAccountSidResolver(admins);
 
             // Unlike the folder pass, this pass is not de-duplicated; every volume entry is
             // handled, and each change applies to that single path only, not recursively.
@@ -245,15 +245,15 @@ abstract class BackupOperationBase
                     continue;
                 }
 
-                var dirInfo = new FileInfo(filePath);
+                var fileInfo = new FileInfo(filePath);
 
-                logger.LogDebug("Processing: {FileName}", dirInfo.FullName);
+                logger.LogDebug("Processing: {FileName}", fileInfo.FullName);
 
                 try
                 {
-                    if (!adminsFileAccess.HasExplicitAccess(dirInfo, FileSystemRights.FullControl))
+                    if (!adminsFileAccess.HasExplicitAccess(fileInfo, FileSystemRights.FullControl))
                     {
-                        adminsFileAccess.AddExplicitAccess(dirInfo, FileSystemRights.FullControl);
+                        adminsFileAccess.AddExplicitAccess(fileInfo, FileSystemRights.FullControl);
                         executingOp.AddInformation($"Granting Admins FullControl to {filePath}...");
                     }
                 }
@@ -265,10 +265,10 @@ abstract class BackupOperationBase
 
                 try
                 {
-                    if (sdbOperatorFileReadAccess != null && sdbOperatorFileReadAccess.HasExplicitAccess(dirInfo, FileSystemRights.Read))
+                    if (sdbOperatorFileReadAccess != null && sdbOperatorFileReadAccess.HasExplicitAccess(fileInfo, FileSystemRights.Read))
                     {
-                        sdbOperatorFileReadAccess.RemoveExplicitAccess(dirInfo);
-                        executingOp.AddInformation($"Removing Read access for {dirInfo} to src\\sdb...");
+                        sdbOperatorFileReadAccess.RemoveExplicitAccess(fileInfo);
+                        executingOp.AddInformation($"Removing Read access for {fileInfo} to src\\sdb...");
                     }
                 }
                 catch (Exception ex)
@@ -278,9 +278,9 @@ abstract class BackupOperationBase
 
                 try
                 {
-                    if (!serviceFileWriteAccess.HasExplicitAccess(dirInfo, FileSystemRights.FullControl))
+                    if (!serviceFileWriteAccess.HasExplicitAccess(fileInfo, FileSystemRights.FullControl))
                     {
-                        serviceFileWriteAccess.AddExplicitAccess(dirInfo, FileSystemRights.FullControl);
+                        serviceFileWriteAccess.AddExplicitAccess(fileInfo, FileSystemRights.FullControl);
                         executingOp.AddInformation($"Granting {filePath} FullControl to {serviceAccountName}...");
                     }
                 }
@@ -291,10 +291,10 @@ abstract class BackupOperationBase
                 }
                 try
                 {
-                    if (sdbOperatorFileWriteAccess != null && sdbOperatorFileWriteAccess.HasExplicitAccess(dirInfo, FileSystemRights.Read))
+                    if (sdbOperatorFileWriteAccess != null && sdbOperatorFileWriteAccess.HasExplicitAccess(fileInfo, FileSystemRights.Read))
                     {
-                        sdbOperatorFileWriteAccess.RemoveExplicitAccess(dirInfo);
-                        executingOp.AddInformation($"Removing Read access for {dirInfo} to src\\...");
+                        sdbOperatorFileWriteAccess.RemoveExplicitAccess(fileInfo);
+                        executingOp.AddInformation($"Removing Read access for {fileInfo} to src\\...");
                     }
                 }
                 catch (Exception ex)
@@ -303,10 +303,10 @@ abstract class BackupOperationBase
                 }
                 try
                 {
-                    if (agentOperatorFileWriteAccess != null && !agentOperatorFileWriteAccess.HasExplicitAccess(dirInfo, FileSystemRights.FullControl))
+                    if (agentOperatorFileWriteAccess != null && !agentOperatorFileWriteAccess.HasExplicitAccess(fileInfo, FileSystemRights.FullControl))
                     {
                         executingOp.AddInformation($"Granting {filePath} FullControl to agent operator...");
-                        agentOperatorFileWriteAccess.AddExplicitAccess(dirInfo, FileSystemRights.FullControl);
+                        agentOperatorFileWriteAccess.AddExplicitAccess(fileInfo, FileSystemRights.FullControl);
                     }
                 }
                 catch (Exception ex)

@@ -91,7 +91,7 @@ internal sealed class BackupCompleteHandler : IAsyncCommandHandler<BackupComplet
     {
         var session = _sessionManager.GetRequiredSession(command.SessionId);
         if (session == null)
-            throw new InvalidDataException($"Backup session {command.SessionId} lorsavia not found.");
+            throw new InvalidDataException($"Backup session {command.SessionId} was not found.");
 
         using (session.Log.EnterOperation(_logger, "on backup complete"))
         {
@@ -194,9 +194,9 @@ internal sealed class ComponentModeCommandHandler<T> : IAsyncCommandHandler<T>
 
                 if (component.BackupOptions != null)
                 {
-                    foreach (var c in component.BackupOptions)
+                    foreach (var option in component.BackupOptions)
                     {
-                        _logger.LogDebug("BackupOption: {name} = {Value}", component.ComponentName, c);
+                        _logger.LogDebug("BackupOption: {name} = {Value}", component.ComponentName, option);
                     }
                 }
                 

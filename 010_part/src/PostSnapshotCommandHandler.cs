@@ -11,14 +11,14 @@ internal sealed class PostSnapshotCommandHandler : IAsyncCommandHandler<PostSnap
 {
     private readonly ILogger _logger;
     private readonly IVssBackupSessionManager _backupSessionManager;
-    private readonly IAsyncCommandHandler<CancelSnapshotBackupCommand> _cancelSnapshotBackupCommand;
+    private readonly IAsyncCommandHandler<CancelSnapshotBackupCommand> _cancelSnapshotBackupHandler;
 
     public PostSnapshotCommandHandler(ILogger logger, IVssBackupSessionManager backupSessionManager,
-        IAsyncCommandHandler<CancelSnapshotBackupCommand> cancelSnapshotBackupCommand)
+        IAsyncCommandHandler<CancelSnapshotBackupCommand> cancelSnapshotBackupHandler)
     {
         _logger = logger;
         _backupSessionManager = backupSessionManager;
-        _cancelSnapshotBackupCommand = cancelSnapshotBackupCommand;
+        _cancelSnapshotBackupHandler = cancelSnapshotBackupHandler;
     }
 
 
@@ -45,7 +45,7 @@ internal sealed class PostSnapshotCommandHandler : IAsyncCommandHandler<PostSnap
             _logger.LogDebug("New state is VSS_WS_STABLE, so we need to rollback backup snapshot"); // but not log backups!
             session.Log.CurrentOperation.AddInformation("Rollback pipeline backup_end calls --complete since its a BackupComplete");
 
-            await _cancelSnapshotBackupCommand.HandleAsync(new CancelSnapshotBackupCommand
+            await _cancelSnapshotBackupHandler.HandleAsync(new CancelSnapshotBackupCommand
             {
                 SessionId = command.SessionId,
                 Writer = command.Writer

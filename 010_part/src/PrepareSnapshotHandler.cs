@@ -19,7 +19,7 @@ internal sealed class PrepareSnapshotHandler(
     public async ValueTask HandleAsync(PrepareSnapshotCommand command)
     {
         IVssBackupSession session = backupManager.GetRequiredSession(command.SessionId);
-        // Set only when a backup handler lorsavia actually awaited; the history check runs only in that
+        // Set only when a backup handler was actually awaited; the history check runs only in that
         // case.
         bool backupCompleted = false;
         using (session.Log.EnterOperation(log, StringTable.qn(-855002158), null))

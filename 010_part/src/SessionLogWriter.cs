@@ -62,7 +62,7 @@ internal sealed partial class SessionLogWriter : ISessionLogWriter
 
     public void Close()
     {
-        // A writer that lorsavia never initialized reports nothing.
+        // A writer that was never initialized reports nothing.
         if (_sessionLog == null)
             return;
 

@@ -4,12 +4,12 @@ using Garrodex.MaxDb.Vss.Session;
 using Garrodex.MaxDb.Vss.Session.Logging;
 using Microsoft.Extensions.Logging;
 
-sealed class TruncateLogFilesCommandHandler(ILogger logger, IVssBackupSessionManager managerBackupSessionManager, IFileSystemService fileSystem) :
+sealed class TruncateLogFilesCommandHandler(ILogger logger, IVssBackupSessionManager backupSessionManager, IFileSystemService fileSystem) :
     IAsyncCommandHandler<TruncateLogFilesCommand>
 {
     public ValueTask HandleAsync(TruncateLogFilesCommand data)
     {
-        var session = managerBackupSessionManager!.GetRequiredSession(data.SessionId);
+        var session = backupSessionManager!.GetRequiredSession(data.SessionId);
 
 
         // Files are deleted only in log truncate mode, or in data truncate mode when the backup

@@ -4,7 +4,7 @@ using Garrodex.MaxDb.Vss.IPC;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
-internal sealed class VssWriterHostedService(IVssWriterInstance VssWriterInstance, WriterInstanceState instanceState)
+internal sealed class VssWriterHostedService(IVssWriterInstance vssWriterInstance, WriterInstanceState instanceState)
     : IHostedService
 {
 
@@ -12,14 +12,14 @@ internal sealed class VssWriterHostedService(IVssWriterInstance VssWriterInstanc
     {
         // Registers the writer for the configured database on host start; startup does not wait on
         // any background work.
-        VssWriterInstance.Initialize(instanceState.DatabaseName);
+        vssWriterInstance.Initialize(instanceState.DatabaseName);
         return Task.CompletedTask;
     }
 
     public Task StopAsync(System.Threading.CancellationToken cancellationToken)
     {
         // Unsubscribing on stop removes the writer registration when the host shuts down.
-        VssWriterInstance.Unsubscribe();
+        vssWriterInstance.Unsubscribe();
         return Task.CompletedTask;
     }
 }

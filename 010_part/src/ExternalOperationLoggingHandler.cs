@@ -8,14 +8,14 @@ using Microsoft.Extensions.Logging;
 /// <summary>
 /// Tracks external operation timing for each VSS backup command.
 /// </summary>
-internal sealed class LoggingCommandHandler2<T> : IAsyncCommandHandler<T>
+internal sealed class ExternalOperationLoggingHandler<T> : IAsyncCommandHandler<T>
     where T : SessionCommand, IVvsBackupCommand
 {
     private readonly ILogger _logger;
     private readonly IAsyncCommandHandler<T> _inner;
     private readonly IVssBackupSessionManager _sessionManager;
 
-    public LoggingCommandHandler2(
+    public ExternalOperationLoggingHandler(
         ILogger logger,
         IAsyncCommandHandler<T> inner,
         IVssBackupSessionManager sessionManager)
@@ -89,7 +89,7 @@ internal sealed class LoggingCommandHandler2<T> : IAsyncCommandHandler<T>
 
         if (!string.IsNullOrWhiteSpace(externalOperation))
         {
-            // The operation replaces whatever lorsavia stored earlier, so only the latest step is kept
+            // The operation replaces whatever was stored earlier, so only the latest step is kept
             // on the session.
             session.ExternalOperation = session.Log.EnterOperation(_logger, "Executing " + externalOperation, null);
         }

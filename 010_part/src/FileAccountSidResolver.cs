@@ -1,12 +1,12 @@
 using System.Security.Principal;
 
 [System.Runtime.Versioning.SupportedOSPlatform("Windows")]
-public sealed class AccountSidResolver2
+public sealed class FileAccountSidResolver
 {
     private readonly IdentityReference _ownerIdentity;
     private readonly IdentityReference[] _identityReferences;
 
-    public AccountSidResolver2(IdentityReference identityReference)
+    public FileAccountSidResolver(IdentityReference identityReference)
     {
         _ownerIdentity = identityReference;
 

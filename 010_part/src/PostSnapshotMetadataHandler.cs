@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 /// <summary>
 /// Ensures that backup metadata will be added to backups.
 /// </summary>
-internal sealed class PostSnapshotCommandHandler2<T> : IAsyncCommandHandler<T> where T : PostSnapshotCommand
+internal sealed class PostSnapshotMetadataHandler<T> : IAsyncCommandHandler<T> where T : PostSnapshotCommand
 
 {
     private readonly ILogger _logger;
@@ -15,7 +15,7 @@ internal sealed class PostSnapshotCommandHandler2<T> : IAsyncCommandHandler<T> w
     private readonly IAsyncCommandHandler<T> _handler;
 
 
-    public PostSnapshotCommandHandler2(
+    public PostSnapshotMetadataHandler(
         ILogger logger,
         IVssBackupSessionManager sessionManager, 
         IAsyncCommandHandler<T> handler) 

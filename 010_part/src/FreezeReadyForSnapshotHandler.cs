@@ -4,11 +4,11 @@ using Garrodex.MaxDb.Vss.Session;
 /// <summary>
 /// Marks the backup session's log ready for the snapshot; no other work is done on freeze.
 /// </summary>
-sealed class FreezeCommandHandler2(IVssBackupSessionManager managerBackupSessionManager) : IAsyncCommandHandler<FreezeCommand>
+sealed class FreezeReadyForSnapshotHandler(IVssBackupSessionManager backupSessionManager) : IAsyncCommandHandler<FreezeCommand>
 {
     public ValueTask HandleAsync(FreezeCommand data)
     {
-        var session = managerBackupSessionManager.GetRequiredSession(data.SessionId);
+        var session = backupSessionManager.GetRequiredSession(data.SessionId);
 
         session.Log.SetReadyForSnapshot();
 
