@@ -1,11 +1,11 @@
 internal sealed class ChoiceSelectionTask : ComponentBase<AuthenticationInfo>
 {
-    private readonly IWatchdogConfigurator _dbm;
+    private readonly IWatchdogConfigurator _watchdogConfigurator;
     private readonly ey _dataTypeConverter;
 
-    public ChoiceSelectionTask(IWatchdogConfigurator dbm, ey dataTypeConverter)
+    public ChoiceSelectionTask(IWatchdogConfigurator watchdogConfigurator, ey dataTypeConverter)
     {
-        _dbm = dbm;
+        _watchdogConfigurator = watchdogConfigurator;
         _dataTypeConverter = dataTypeConverter;
     }
 

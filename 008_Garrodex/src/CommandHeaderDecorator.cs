@@ -16,11 +16,11 @@ internal sealed class CommandHeaderDecorator<TSettings> :
     }
 
     public async ValueTask<int> ExecuteAsync(CommandContext context,
-        TSettings settings, CancellationToken cts)
+        TSettings settings, CancellationToken cancellationToken)
     {
         AnsiConsole.WriteLine();
 
-        var result = await _impl.ExecuteAsync(context, settings, cts);
+        var result = await _impl.ExecuteAsync(context, settings, cancellationToken);
 
         // Any nonzero code is passed through unchanged, with no usage text.
         if (result != default)

@@ -95,11 +95,11 @@ public static class ConsoleSpinner
 
         try
         {
-            if (action is Task<T> tResultT)
+            if (action is Task<T> resultTask)
             {
                 // If the action produces a T, that value is returned. Otherwise default is
                 // returned.
-                var workResult = await tResultT;
+                var workResult = await resultTask;
 
                 // Set the cancellation token for the spinner to stop
                 await cts.CancelAsync();

@@ -3,12 +3,12 @@
 /// </summary>
 internal sealed class HostConfigurationTask : ComponentBase<ServerSettings>
 {
-    private readonly IWatchdogConfigurator _dbm;
-    private readonly IKeyValueWriter _messageTransport;
+    private readonly IWatchdogConfigurator _watchdogConfigurator;
+    private readonly IKeyValueWriter _keyValueWriter;
 
-    public HostConfigurationTask(IWatchdogConfigurator dbm, IKeyValueWriter messageTransport)
+    public HostConfigurationTask(IWatchdogConfigurator watchdogConfigurator, IKeyValueWriter keyValueWriter)
     {
-        _dbm = dbm;
-        _messageTransport = messageTransport;
+        _watchdogConfigurator = watchdogConfigurator;
+        _keyValueWriter = keyValueWriter;
     }
 }

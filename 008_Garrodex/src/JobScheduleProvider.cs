@@ -7,15 +7,15 @@ using System.Threading.Tasks;
 /// </summary>
 internal sealed class JobScheduleProvider<T> : ComponentBase<T> where T : CommandSettings2
 {
-    private readonly ICommandExecutor<T> _backup;
-    private readonly CacheStorage _instanceDataProvider;
-    private readonly IStatusCheck _taskProvider;
+    private readonly ICommandExecutor<T> _executor;
+    private readonly CacheStorage _cacheStorage;
+    private readonly IStatusCheck _statusCheck;
 
-    public JobScheduleProvider(ICommandExecutor<T> backup, CacheStorage instanceDataProvider, IStatusCheck taskProvider )
+    public JobScheduleProvider(ICommandExecutor<T> executor, CacheStorage cacheStorage, IStatusCheck statusCheck )
     {
-        _backup = backup;
-        _taskProvider = taskProvider;
-        _instanceDataProvider = instanceDataProvider;
+        _executor = executor;
+        _statusCheck = statusCheck;
+        _cacheStorage = cacheStorage;
     }
 
     /// <summary>
@@ -23,6 +23,6 @@ internal sealed class JobScheduleProvider<T> : ComponentBase<T> where T : Comman
     /// </summary>
     private async Task<IEnumerable<bo>> LoadJobsAsync()
     {
-        return await _instanceDataProvider.__n181451809a8322471f534be3();
+        return await _cacheStorage.__n181451809a8322471f534be3();
     }
 }

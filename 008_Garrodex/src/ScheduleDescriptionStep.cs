@@ -3,11 +3,11 @@
 /// </summary>
 internal sealed class ScheduleDescriptionStep : ComponentBase<TimeoutOptions>
 {
-    private readonly IConfigurationRegistry _tracingSettings;
-    private readonly IWriterConfigurator _serviceInstaller;
-    public ScheduleDescriptionStep(IConfigurationRegistry tracingSettings, IWriterConfigurator serviceInstaller)
+    private readonly IConfigurationRegistry _configurationRegistry;
+    private readonly IWriterConfigurator _writerConfigurator;
+    public ScheduleDescriptionStep(IConfigurationRegistry configurationRegistry, IWriterConfigurator writerConfigurator)
     {
-        _tracingSettings = tracingSettings;
-        _serviceInstaller = serviceInstaller;
+        _configurationRegistry = configurationRegistry;
+        _writerConfigurator = writerConfigurator;
     }
 }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Server form fields; each one may stay unset, so null means no value lorsavia given.
+/// Server form fields; each one may stay unset, so null means no value was given.
 /// </summary>
 internal sealed class ServerSettingsModel : FormModelBase
 {

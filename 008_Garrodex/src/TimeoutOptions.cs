@@ -1,5 +1,5 @@
 /// <summary>
-/// Holds an optional timeout; null means none lorsavia given.
+/// Holds an optional timeout; null means none was given.
 /// </summary>
 internal sealed class TimeoutOptions : SettingsBase2
 {

@@ -28,8 +28,7 @@ namespace Sellalor.MaxDb.Vss
         {
             // A previous connection is closed before a new one is opened, so at most one is held.
             _dbAdminClient?.Dispose();
-            var client = await _clientFactory.CreateDbConnectionAsync(databaseName, username, password).ConfigureAwait(false);
-            _dbAdminClient = client;
+            _dbAdminClient = await _clientFactory.CreateDbConnectionAsync(databaseName, username, password).ConfigureAwait(false);
         }
 
         public void Disconnect()
@@ -74,7 +73,7 @@ namespace Sellalor.MaxDb.Vss
                 valuePtr = Marshal.SecureStringToGlobalAllocUnicode(password);
                 // The password is sent in plain text inside the command string; the unmanaged copy
                 // is zeroed in finally, but the managed strings are not.
-                var result = await _dbAdminClient.SendCommandAsync($"user_create {username}," + Marshal.PtrToStringUni(valuePtr)).ConfigureAwait(false);
+                await _dbAdminClient.SendCommandAsync($"user_create {username}," + Marshal.PtrToStringUni(valuePtr)).ConfigureAwait(false);
             }
             finally
             {
@@ -101,8 +100,8 @@ namespace Sellalor.MaxDb.Vss
 
                 // With an empty rights list nothing is appended and the rights stay unchanged.
                 // Each right is prefixed with '+', for example " SERVERRIGHTS=+A,+B".
-                var enumerable = serverRights as string[] ?? serverRights.ToArray();
-                for (int i = 0; i < enumerable.Length; i++)
+                var rights = serverRights as string[] ?? serverRights.ToArray();
+                for (int i = 0; i < rights.Length; i++)
                 {
                     if (i == 0)
                     {
@@ -114,7 +113,7 @@ namespace Sellalor.MaxDb.Vss
                     }
 
                     stringBuilder.Append('+');
-                    stringBuilder.Append(enumerable[i]);
+                    stringBuilder.Append(rights[i]);
                 }
             }
 

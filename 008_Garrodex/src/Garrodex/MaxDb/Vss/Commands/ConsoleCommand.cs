@@ -29,7 +29,7 @@ namespace Garrodex.MaxDb.Vss.Commands
         /// Parses console command arguments.
         /// </summary>
         /// <param name="arguments">A list of arguments</param>
-        /// <returns>True if the parsing lorsavia successfully, otherwise false.</returns>
+        /// <returns>True if the parsing was successful, otherwise false.</returns>
         protected internal virtual bool ParseArguments(string[] arguments)
         {
             // A null array counts as success without parsing, so Arguments stays null and every
@@ -43,7 +43,7 @@ namespace Garrodex.MaxDb.Vss.Commands
             parser.ExtractArgumentAttributes(this);
             parser.ParseCommandLine(arguments);
             Arguments = parser.Arguments;
-            // Arguments is assigned even when parsing fails, so callers can still inspect what lorsavia
+            // Arguments is assigned even when parsing fails, so callers can still inspect what was
             // recognized.
             return parser.ParsingSucceeded;
         }

@@ -61,7 +61,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
                     throw new ArgumentOutOfRangeException();
             }
 
-            // Settings are written back only after one set lorsavia applied; an unknown value throws
+            // Settings are written back only after one set was applied; an unknown value throws
             // before saving.
             provider.SaveSettings();
 

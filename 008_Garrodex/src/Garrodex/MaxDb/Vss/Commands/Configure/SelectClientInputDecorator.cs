@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Garrodex.MaxDb.Vss.Commands.Configure
 {
     /// <summary>
-    /// Wraps the set-client handler; when no installation name lorsavia given, asks for one
+    /// Wraps the set-client handler; when no installation name was given, asks for one
     /// interactively before passing the command on.
     /// </summary>
     internal class SelectClientInputDecorator<TCommand> : ConsoleCommandHandler<TCommand>
@@ -22,8 +22,8 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
 
         public override async Task HandleAsync(TCommand command)
         {
-            var configManger = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
-            if (configManger == null)
+            var configService = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
+            if (configService == null)
             {
                 Console.WriteLine("no configuration found");
                 command.ExitCode = -1;
@@ -33,7 +33,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
             if (string.IsNullOrWhiteSpace(command.InstallationName))
             {
 
-                var dbmInstallations = configManger.GetDatabaseInstallationsWithClients().ToList();
+                var dbmInstallations = configService.GetDatabaseInstallationsWithClients().ToList();
                 if (dbmInstallations.Count == 0)
                 {
                     throw new Exception("could not find any MaxDB installation with JDBC client installed.");
@@ -41,9 +41,9 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
 
                 // Prefers an installation named "CL_" plus the upper-cased database name, then the
                 // bare upper-cased name; -1 means no entry is marked default.
-                var defaultInstallation = dbmInstallations.IndexOf("CL_"+configManger.DatabaseName.ToUpperInvariant());
+                var defaultInstallation = dbmInstallations.IndexOf("CL_"+configService.DatabaseName.ToUpperInvariant());
                 if (defaultInstallation == -1)
-                    defaultInstallation = dbmInstallations.IndexOf(configManger.DatabaseName.ToUpperInvariant());
+                    defaultInstallation = dbmInstallations.IndexOf(configService.DatabaseName.ToUpperInvariant());
                 
 
                 Console.WriteLine("found MaxDB installations with JDBC client installed:");
@@ -54,7 +54,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
 
                     for (var i = 0; i < dbmInstallations.Count; i++)
                     {
-                        var pc = Console.ForegroundColor;
+                        var color = Console.ForegroundColor;
                         if (i == defaultInstallation)
                             Console.ForegroundColor = ConsoleColor.Green;
 
@@ -62,15 +62,15 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
                         if (i == defaultInstallation)
                             Console.Write($" (default)");
 
-                        Console.ForegroundColor = pc;
+                        Console.ForegroundColor = color;
                         Console.WriteLine();
                     }
                     Console.WriteLine();
 
-                    var c2 = Console.ForegroundColor;
+                    var grayColor = Console.ForegroundColor;
                     Console.ForegroundColor = ConsoleColor.DarkGray;
                     Console.WriteLine("[     ]\t -  use default (empty input)");
-                    Console.ForegroundColor = c2;
+                    Console.ForegroundColor = grayColor;
 
                     Console.WriteLine();
 

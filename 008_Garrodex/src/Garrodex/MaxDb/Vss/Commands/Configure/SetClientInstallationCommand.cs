@@ -34,19 +34,19 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
 
         public override Task HandleAsync(SetClientInstallationCommand command)
         {
-            var configManger = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
-            if (configManger == null)
+            var configService = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
+            if (configService == null)
             {
                 Console.WriteLine("no configuration found");
                 command.ExitCode = -1;
                 return Task.CompletedTask;
             }
-            var writerSettingsProvider = new WriterSettingsProviderByConfiguration(configManger.GetConfiguration());
+            var writerSettingsProvider = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
 
             var dbmConfig = writerSettingsProvider.GetMaxDbSettings();
             var settings = writerSettingsProvider.GetSettings();
 
-            var dbmInstallations = configManger.GetDatabaseInstallationsWithClients();
+            var dbmInstallations = configService.GetDatabaseInstallationsWithClients();
 
             // Empty or whitespace-only names mean reset; the installation list and Java are not
             // checked in that case.
@@ -68,10 +68,10 @@ namespace Garrodex.MaxDb.Vss.Commands.Configure
 
             // Java is checked only after the name is valid, and before anything is changed, so a
             // missing runtime leaves the saved settings untouched.
-            var jdbcPath = JavaBridgeSetup.GetJavaInstallationPath();
-            if (string.IsNullOrWhiteSpace(jdbcPath))
+            var javaInstallationPath = JavaBridgeSetup.GetJavaInstallationPath();
+            if (string.IsNullOrWhiteSpace(javaInstallationPath))
                 throw new Exception("Java Runtime not found. Please install a 64-Bit Java Runtime.");
-            System.Diagnostics.Trace.WriteLine("found java installation at '" + jdbcPath);
+            System.Diagnostics.Trace.WriteLine("found java installation at '" + javaInstallationPath);
 
 
             // Clearing first keeps exactly one lookup entry, so repeated runs don't pile up

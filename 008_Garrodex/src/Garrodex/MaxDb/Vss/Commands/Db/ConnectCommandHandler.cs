@@ -94,10 +94,9 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                     {
                         Console.Write("reading log backup media list: ");
 
-                        var paramResult = await commandClient.SendCommandAsync("param_directget RunDirectoryPath")
+                        var runDirectory = await commandClient.SendCommandAsync("param_directget RunDirectoryPath")
                             .ConfigureAwait(false);
 
-                        var runDirectory = paramResult;
                         // Strips the parameter name from the reply, leaving only the path value.
                         runDirectory = runDirectory.Replace("RunDirectoryPath", "").Trim();
 

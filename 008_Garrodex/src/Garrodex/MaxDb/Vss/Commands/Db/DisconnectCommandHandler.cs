@@ -31,7 +31,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
             }
 
             // Runs even in run mode, so the database user is removed whether or not the service
-            // lorsavia touched.
+            // was touched.
             await DisconnectFromDatabase(command.DatabaseName, command.Username, command.Password).ConfigureAwait(false);
         }
 

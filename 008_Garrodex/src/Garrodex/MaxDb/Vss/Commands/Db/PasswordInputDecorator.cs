@@ -17,15 +17,15 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
         /// </summary>
         protected static SecureString ReadMaxDbPassword()
         {
-            var pass = new SecureString();
+            var password = new SecureString();
             while (true)
             {
-                var x = Console.ReadKey(true);
-                if (x.Key == ConsoleKey.Enter) break;
-                if (x.Key == ConsoleKey.Backspace)
+                var key = Console.ReadKey(true);
+                if (key.Key == ConsoleKey.Enter) break;
+                if (key.Key == ConsoleKey.Backspace)
                 {
-                    if (pass.Length <= 0) continue;
-                    pass.RemoveAt(pass.Length - 1);
+                    if (password.Length <= 0) continue;
+                    password.RemoveAt(password.Length - 1);
                     // Moves the cursor back, blanks the star and moves back again.
                     Console.Write("\b \b");
                 }
@@ -33,21 +33,21 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                 {
                     
                     // Keys beyond 18 characters are dropped silently rather than rejected.
-                    if (pass.Length >= 18)
+                    if (password.Length >= 18)
                     {
                         continue;
                     }
 
                     // Only letters, digits and # @ $ _ are kept; other keys are neither stored nor
                     // echoed.
-                    if (!char.IsLetterOrDigit(x.KeyChar) && x.KeyChar != '#' && x.KeyChar != '@' &&
-                        x.KeyChar != '$' && x.KeyChar != '_') continue;
-                    pass.AppendChar(x.KeyChar);
+                    if (!char.IsLetterOrDigit(key.KeyChar) && key.KeyChar != '#' && key.KeyChar != '@' &&
+                        key.KeyChar != '$' && key.KeyChar != '_') continue;
+                    password.AppendChar(key.KeyChar);
                     Console.Write("*");
                 }
             }
 
-            return pass;
+            return password;
         }
     }
 }

@@ -124,22 +124,22 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
         /// </exception>
         private async Task CheckDatabaseStateAsync(IDbAdminClient dbAdminClient)
         {
-            var outputParams = await dbAdminClient.SendCommandAsync("db_state").ConfigureAwait(false);
+            var state = await dbAdminClient.SendCommandAsync("db_state").ConfigureAwait(false);
             // Removes the label and surrounding newlines; any state text containing ONLINE counts
             // as online.
-            outputParams = outputParams.Replace("STATE", "").Replace("State", "").Trim('\n');
-            if (outputParams.Contains("ONLINE"))
+            state = state.Replace("STATE", "").Replace("State", "").Trim('\n');
+            if (state.Contains("ONLINE"))
             {
-                throw new InvalidOperationException("Database is in state: " + outputParams);
+                throw new InvalidOperationException("Database is in state: " + state);
             }
         }
 
         internal static async Task<IEnumerable<DataVolumeInfo>>  GetDatabaseVolumesAsync(
             IDbAdminClient dbAdminClient, string runDirectory)
         {
-            var outputParams = await dbAdminClient.SendCommandAsync("param_getvolsall DATA").ConfigureAwait(false);
+            var response = await dbAdminClient.SendCommandAsync("param_getvolsall DATA").ConfigureAwait(false);
 
-            return ParseDatabaseVolumes(outputParams, runDirectory);
+            return ParseDatabaseVolumes(response, runDirectory);
         }
 
 
@@ -159,20 +159,20 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                 if (!line.StartsWith("DataVolumeName")) continue;
                 // Fields are separated by two whitespace characters, so single spaces inside a
                 // path survive the split.
-                var strArr = Regex.Split(line, @"\s\s").Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
-                if (strArr.Length != 4) continue;
-                uint num;
+                var values = Regex.Split(line, @"\s\s").Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+                if (values.Length != 4) continue;
+                uint number;
                 uint size;
-                char t;
+                char type;
                 string path;
                 try
                 {
                     // The volume number follows the prefix, e.g. "DataVolumeName0001" gives 1.
-                    num = Convert.ToUInt32(strArr[0].Trim().Replace("DataVolumeName", ""));
-                    size = Convert.ToUInt32(strArr[1].Trim());
+                    number = Convert.ToUInt32(values[0].Trim().Replace("DataVolumeName", ""));
+                    size = Convert.ToUInt32(values[1].Trim());
                     // Only the first character of the type field is kept.
-                    t = strArr[2].Trim()[0];
-                    path = strArr[3].Trim();
+                    type = values[2].Trim()[0];
+                    path = values[3].Trim();
                     if (!Path.IsPathRooted(path))
                     {
                         // relative path, let us get absolute path
@@ -185,7 +185,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
                     continue;
                 }
 
-                yield return new DataVolumeInfo { Number = num, Size = size, Type = t, Path = path };
+                yield return new DataVolumeInfo { Number = number, Size = size, Type = type, Path = path };
             }
         }
     }

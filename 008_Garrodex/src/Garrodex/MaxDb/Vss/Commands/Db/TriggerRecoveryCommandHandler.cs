@@ -37,7 +37,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
             }
 
             // Parsing fails for invalid content, before the service is touched.
-            var restoreParameter = RestoreConfigurationData.FromJson(File.ReadAllText(command.DataVolumeMetadataPath)); // checks the validity of the file
+            RestoreConfigurationData.FromJson(File.ReadAllText(command.DataVolumeMetadataPath)); // checks the validity of the file
             WriteOk();
 
             // Starting the service runs inside the per-database synchronization.

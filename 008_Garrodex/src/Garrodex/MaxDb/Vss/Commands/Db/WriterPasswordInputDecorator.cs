@@ -18,7 +18,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
         }
 
         /// <summary>
-        /// Prompts only when no password lorsavia given and generation is off, so a supplied password is
+        /// Prompts only when no password was given and generation is off, so a supplied password is
         /// never overwritten.
         /// </summary>
         public override async Task HandleAsync(TCommand command)
@@ -26,7 +26,7 @@ namespace Garrodex.MaxDb.Vss.Commands.Db
             if (!command.WriterUserPasswordGenerate && command.WriterUserPassword == null)
             {
                 Console.Write("Enter writer user password: ");
-                command.WriterUserPassword = ReadMaxDbPassword(); ;
+                command.WriterUserPassword = ReadMaxDbPassword();
                 Console.WriteLine();
             }
 

@@ -18,15 +18,15 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
         /// </summary>
         public override Task HandleAsync(EnableConfigSetCommand command)
         {
-            var cfgSrv = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
-            if(cfgSrv == null)
+            var configService = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
+            if(configService == null)
             {
                 Console.WriteLine("no configuration found");
                 command.ExitCode = -1;
                 return Task.CompletedTask;
             }
 
-            var settingsProvider = new Vss.Configuration.WriterSettingsProviderByConfiguration(cfgSrv.GetConfiguration());
+            var settingsProvider = new Vss.Configuration.WriterSettingsProviderByConfiguration(configService.GetConfiguration());
             var settings = settingsProvider.GetSettings();
 
             switch (command.ConfigSet)

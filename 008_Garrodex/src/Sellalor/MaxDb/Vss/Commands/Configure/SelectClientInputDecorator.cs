@@ -22,8 +22,8 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
         public override async Task HandleAsync(TCommand command)
         {
             // get configuration
-            var cfgSrv = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
-            if (cfgSrv == null)
+            var configService = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
+            if (configService == null)
             {
                 Console.WriteLine("no configuration found");
                 command.ExitCode = -1;
@@ -32,7 +32,7 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
 
             if (string.IsNullOrWhiteSpace(command.InstallationName))
             {
-                var installations = cfgSrv.GetDatabaseInstallationsWithClients().ToList();
+                var installations = configService.GetDatabaseInstallationsWithClients().ToList();
 
                 if (installations.Count == 0)
                 {
@@ -41,10 +41,10 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
 
                 // The default is CL_ plus the upper-case database name, else the upper-case
                 // database name itself; -1 means no default is marked.
-                var defaultInstIdx = installations.IndexOf("CL_" + cfgSrv.DatabaseName.ToUpperInvariant());
+                var defaultInstIdx = installations.IndexOf("CL_" + configService.DatabaseName.ToUpperInvariant());
                 if (defaultInstIdx == -1)
                 {
-                    defaultInstIdx = installations.IndexOf(cfgSrv.DatabaseName.ToUpperInvariant());
+                    defaultInstIdx = installations.IndexOf(configService.DatabaseName.ToUpperInvariant());
                 }
 
                 Console.WriteLine("found MaxDB installations with JDBC client installed:");

@@ -24,19 +24,19 @@ namespace Sellalor.MaxDb.Vss.Commands.Configure
 
         public override Task HandleAsync(SetClientInstallationCommand command)
         {
-            var cfgSrv = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
-            if (cfgSrv == null)
+            var configService = _configurationServiceFactory.GetConfigurationService(command.DatabaseName);
+            if (configService == null)
             {
                 Console.WriteLine("no configuration found");
                 command.ExitCode = -1;
                 return Task.CompletedTask;
             }
 
-            var settingsProvider = new WriterSettingsProviderByConfiguration(cfgSrv.GetConfiguration());
+            var settingsProvider = new WriterSettingsProviderByConfiguration(configService.GetConfiguration());
             var maxDbSettings = settingsProvider.GetMaxDbSettings();
             var writerSettings = settingsProvider.GetSettings();
 
-            var installations = cfgSrv.GetDatabaseInstallationsWithClients();
+            var installations = configService.GetDatabaseInstallationsWithClients();
 
             // The reset is done before the installation list and the Java runtime are checked, so
             // it works without either.

@@ -54,14 +54,14 @@ internal sealed partial class DatabaseCache : CacheStorage
         }
         try
         {
-            string text = Path.Combine(fileSystem.GetIndependentDataPath(), "dbwebgui.json");
-            if (!fileSystem.FileExists(text))
+            string path = Path.Combine(fileSystemService.GetIndependentDataPath(), "dbwebgui.json");
+            if (!fileSystemService.FileExists(path))
             {
                 return null;
             }
             try
             {
-                DatabaseSnapshot? snapshot = JsonSerializer.Deserialize<DatabaseSnapshot>(await fileSystem.ReadTextAsync(text));
+                DatabaseSnapshot? snapshot = JsonSerializer.Deserialize<DatabaseSnapshot>(await fileSystemService.ReadTextAsync(path));
                 // A snapshot older than ten minutes counts as missing. For example, a LastUpdate
                 // of 12:00 read at 12:11 returns null. A file holding the JSON literal null also
                 // deserializes to null and returns null.
@@ -107,11 +107,11 @@ internal sealed partial class DatabaseCache : CacheStorage
             {
                 // The stamp is taken at write time, so the ten-minute age in
                 // GetIndependentDataDatabases runs from this write.
-                string text = JsonSerializer.Serialize(new DatabaseSnapshot(DateTimeOffset.UtcNow, databases));
-                string path = Path.Combine(fileSystem.GetIndependentDataPath(), "dbwebgui.json");
+                string json = JsonSerializer.Serialize(new DatabaseSnapshot(DateTimeOffset.UtcNow, databases));
+                string path = Path.Combine(fileSystemService.GetIndependentDataPath(), "dbwebgui.json");
                 try
                 {
-                    fileSystem.WriteText(path, text);
+                    fileSystemService.WriteText(path, json);
                 }
                 catch (Exception ex)
                 {
@@ -140,8 +140,8 @@ internal sealed partial class DatabaseCache : CacheStorage
         try
         {
             // If the fetch throws, the failure is traced and the file keeps its previous contents.
-            IEnumerable<DatabaseInfo> enumerable = await FetchDatabasesAsync();
-            await WriteIndependentDataDatabases(enumerable.ToList());
+            IEnumerable<DatabaseInfo> databases = await FetchDatabasesAsync();
+            await WriteIndependentDataDatabases(databases.ToList());
         }
         catch (Exception ex)
         {
