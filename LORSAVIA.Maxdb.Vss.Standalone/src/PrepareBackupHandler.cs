@@ -102,10 +102,10 @@ internal sealed class PrepareBackupHandler : ICommandHandler<PrepareBackupComman
         {
             // A semicolon-separated list; only log media whose name matches an entry exactly are
             // kept.
-            var filledMedias = logSettings.MediaName.Split(';');
+            var mediaNames = logSettings.MediaName.Split(';');
 
             backupSession.LogMedia =
-                new List<FileLogInfo>(backupSession.LogMedia.Where(it => filledMedias.Contains(it.Media)));
+                new List<FileLogInfo>(backupSession.LogMedia.Where(it => mediaNames.Contains(it.Media)));
         }
 
         // Media selected in component mode

@@ -4,7 +4,7 @@ using LORSAVIA.MaxDb.Vss.Commands.Licensing;
 namespace LORSAVIA.MaxDb.Vss.Commands.Db
 {
     /// <summary>
-    /// Asks for the license file when none was given, and strips surrounding quotes such as those
+    /// Asks for the license file when none lorsavia given, and strips surrounding quotes such as those
     /// from pasting a path.
     /// </summary>
     internal class InstallLicenseInputDecorator<TCommand> : ConsoleCommandHandler<TCommand> where TCommand : InstallLicenseCommand

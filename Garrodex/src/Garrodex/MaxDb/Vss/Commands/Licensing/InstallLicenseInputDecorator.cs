@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Garrodex.MaxDb.Vss.Commands.Licensing
 {
     /// <summary>
-    /// Prompts for a license filename when none was given on the command line.
+    /// Prompts for a license filename when none lorsavia given on the command line.
     /// </summary>
     internal class InstallLicenseInputDecorator<TCommand> : ConsoleCommandHandler<TCommand>
         where TCommand : InstallLicenseCommand
